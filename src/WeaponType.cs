@@ -5,5 +5,7 @@ public enum WeaponType
 {
     Melee,
     Pistol,
-    AssaultRifle
+    AssaultRifle,
+    /// <summary>No weapon in hand.</summary>
+    None
 }
