@@ -41,12 +41,10 @@ namespace UnityEngine.UIElements
     {
         public ScrollView(ScrollViewMode scrollViewMode)
         {
-            mode = scrollViewMode;
             content = new VisualElement { name = "unity-content-container" };
             content.inline.flexGrow = 1f;
             InsertChild(0, content);
         }
-        public ScrollViewMode mode { get; }
         public ScrollerVisibility horizontalScrollerVisibility { get; set; }
         public ScrollerVisibility verticalScrollerVisibility { get; set; }
     }

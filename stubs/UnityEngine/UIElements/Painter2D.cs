@@ -13,8 +13,7 @@ namespace UnityEngine.UIElements
 
     public sealed class MeshGenerationContext
     {
-        internal MeshGenerationContext(VisualElement element) { visualElement = element; painter2D = new Painter2D(element.painted); }
-        public VisualElement visualElement { get; }
+        internal MeshGenerationContext(VisualElement element) => painter2D = new Painter2D(element.painted);
         public Painter2D painter2D { get; }
     }
 

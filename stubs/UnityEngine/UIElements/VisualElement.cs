@@ -131,7 +131,6 @@ namespace UnityEngine.UIElements
         public Rect contentRect => contentBox;
         public Rect worldBound => new Rect(world, rect.size);
         public Vector2 WorldToLocal(Vector2 p) => p - world;
-        public Vector2 LocalToWorld(Vector2 p) => p + world;
 
         // The live UIDocument whose root this element is under, or null.
         internal UIDocument Document
