@@ -6,7 +6,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message, Object context = null) => Write("Log", message);
-        public static void LogWarning(object message, Object context = null) => Write("Warning", message);
         public static void LogError(object message, Object context = null) => Write("Error", message);
         public static void LogException(Exception exception, Object context = null) => Write("Exception", exception);
 

@@ -3,9 +3,7 @@ namespace UnityEngine
 {
     public static class Random
     {
-        private static System.Random rng = new System.Random();
-
-        public static void InitState(int seed) => rng = new System.Random(seed);
+        private static readonly System.Random rng = new System.Random();
 
         public static float value => (float)rng.NextDouble();
 
