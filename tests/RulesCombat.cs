@@ -44,7 +44,7 @@ public class RulesCombat
     }
 
     [Fact]
-    public void DryFire_SwitchesToALoadedWeaponElseMelee_RifleLockedUntilUnlocked()
+    public void DryFire_SwitchesToALoadedWeaponElseMelee_LockedRifleSkippedUntilUnlocked()
     {
         PlayerAttackSystem player = null;
         PistolWeapon pistol = null;
@@ -64,6 +64,10 @@ public class RulesCombat
         int dry = 0;
         pistol.DryFired += (_, _) => dry++;
 
+        player.SendMessage("OnNextWeapon");
+        Assert.Equal(WeaponType.Melee, player.CurrentType);
+        player.SendMessage("OnPreviousWeapon");
+        Assert.Equal(WeaponType.Pistol, player.CurrentType);
         Assert.False(player.TryEquip(WeaponType.AssaultRifle));
         Assert.False(pistol.TryShoot());
         Frames(2);
@@ -76,6 +80,8 @@ public class RulesCombat
         Frames(2);
         Assert.Equal(2, dry);
         Assert.Equal(WeaponType.AssaultRifle, player.CurrentType);
+        player.SendMessage("OnPreviousWeapon");
+        Assert.Equal(WeaponType.Pistol, player.CurrentType);
     }
 
     [Fact]

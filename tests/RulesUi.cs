@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UIElements;
 using Xunit;
+using static RulesWorld;
 using static SceneKit;
 using static TestWorld;
 
@@ -33,7 +34,7 @@ public class RulesUi
             .Set("lightTemplate", Uxml("UI/Minigame/Light.uxml"))
             .Set("governmentIslandSprite", Blank(60, 24, 16)).Set("lighthouseIslandSprite", Blank(30, 24, 16))
             .Set("governmentShipSprite", Blank(12, 8, 16)).Set("otherShipSprites", new[] { Blank(12, 8, 16) })
-            .Set("governmentChance", governmentChance).Set("firstSpawnDelay", 0.1f).Set("waitingSeconds", 1f).Set("lightSpotRadius", 1f);
+            .Set("rockCount", 1).Set("governmentChance", governmentChance).Set("firstSpawnDelay", 0.1f).Set("waitingSeconds", 1f).Set("lightSpotRadius", 1f);
     }
 
     [Fact]
@@ -78,16 +79,22 @@ public class RulesUi
     }
 
     [Fact]
-    public void Minigame_ShipLeftWaiting_OtherDocksForAPenalty_GovernmentLostIsDefeat()
+    public void Minigame_ShipLeftWaiting_OtherDocksForAPenaltyWave_GovernmentLostIsDefeat()
     {
         LighthouseMinigame game = null;
-        Build(() => game = Minigame(0f));
+        Build(() =>
+        {
+            game = Minigame(0f);
+            var waves = MakeWaves(100f);
+            waves.gameObject.AddComponent<ZombieWaveBridge>().Set("minigame", game).Set("waves", waves);
+        });
         InputHost.SetMousePosition(new Vector2(960, 540));
         int penalties = 0;
         game.onZombiePenaltyRequested.AddListener(() => penalties++);
         Seconds(2f);
         Assert.Equal((1, 1), (penalties, game.Penalties));
         Assert.True(game.IsRunning);
+        Assert.Equal(2, Alive());
 
         Build(() => game = Minigame(1f));
         InputHost.SetMousePosition(new Vector2(960, 540));
@@ -144,22 +151,25 @@ public class RulesUi
         string Text(VisualElement host) => host.Q<Label>()?.text;
         try
         {
-            RadioSubtitles.SetGameOverHost(over);
             RadioSubtitles.SetMinigameHost(minigame);
+            RadioSubtitles.SetGameOverHost(over);
             MusicSystem.PlaySfx(SoundId.MinigameShipSpawned, true);
-            Assert.StartsWith("Маяк, на подходе корабль", Text(minigame));
-            Assert.Null(Text(over));
+            Assert.StartsWith("Маяк, на подходе корабль", Text(over));
+            Assert.Null(Text(minigame));
             Assert.True(RadioSubtitles.IsIntroducingGovernmentShips);
 
-            RadioSubtitles.SetMinigameHost(null);
-            Assert.Null(Text(minigame));
-            Assert.StartsWith("Маяк, на подходе корабль", Text(over));
-            Seconds(4.3f);
+            RadioSubtitles.SetGameOverHost(null);
             Assert.Null(Text(over));
+            Assert.StartsWith("Маяк, на подходе корабль", Text(minigame));
+            Seconds(4.3f);
+            Assert.Null(Text(minigame));
             Assert.False(RadioSubtitles.IsIntroducingGovernmentShips);
 
+            MusicSystem.PlaySfx(SoundId.MinigameWrongDelivery, true);
+            RadioSubtitles.SetGameOverHost(over);
+            RadioSubtitles.SetMinigameHost(null);
+            Assert.Equal("Чужой корабль доставлен на остров.", Text(over));
             MusicSystem.PlaySfx(SoundId.MinigameShipSpawned, true);
-            Assert.NotNull(Text(over));
             Assert.False(RadioSubtitles.IsIntroducingGovernmentShips);
         }
         finally

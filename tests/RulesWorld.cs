@@ -32,21 +32,23 @@ public class RulesWorld
     internal static PlayerHealth MakePlayerHealth(Vector3 at) =>
         Obj("Player", at).AddComponent<PlayerHealth>().Set("OnDeath", new UnityEvent());
 
-    static int Alive() => Object.FindObjectsByType<ZombieUnit>(FindObjectsSortMode.None).Length;
+    internal static GameManager MakeWaves(float waveDelay)
+    {
+        var prefab = Engine.CreatePrefab("Zombie");
+        prefab.AddComponent<SpriteRenderer>();
+        return Obj("Waves", Vector3.zero).AddComponent<GameManager>()
+            .Set("zombiePrefab", prefab.AddComponent<ZombieUnit>().Set("speed", 0f))
+            .Set("spawnPoints", new[] { Obj("Spawn A", new Vector3(-5, 0)).transform, Obj("Spawn B", new Vector3(5, 0)).transform })
+            .Set("waveDelay", waveDelay).Set("baseWaveSize", 2).Set("zombiesPerSavedShip", 1).Set("spawnInterval", 0.1f);
+    }
+
+    internal static int Alive() => Object.FindObjectsByType<ZombieUnit>(FindObjectsSortMode.None).Length;
 
     [Fact]
     public void Waves_AreSizedBySavedShips_PenaltyWavesComeAtOnce_NextWaveWaitsForTheLastToDie()
     {
         GameManager waves = null;
-        Build(() =>
-        {
-            var prefab = Engine.CreatePrefab("Zombie");
-            prefab.AddComponent<SpriteRenderer>();
-            waves = Obj("Waves", Vector3.zero).AddComponent<GameManager>()
-                .Set("zombiePrefab", prefab.AddComponent<ZombieUnit>().Set("speed", 0f))
-                .Set("spawnPoints", new[] { Obj("Spawn A", new Vector3(-5, 0)).transform, Obj("Spawn B", new Vector3(5, 0)).transform })
-                .Set("waveDelay", 5f).Set("baseWaveSize", 2).Set("zombiesPerSavedShip", 1).Set("spawnInterval", 0.1f);
-        });
+        Build(() => waves = MakeWaves(5f));
         waves.SetSavedShips(1);
         waves.RequestPenaltyWave();
         Seconds(1f);
