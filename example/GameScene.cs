@@ -11,9 +11,9 @@ using static SceneKit;
 
 // The main game scene as Unity's loader would build it. Layout (world units): the courtyard where supply crates
 // land (x -3..4, y -4..-0.6) with the player in it; the fence at x -4.8 with the zombies' spawn points beyond it
-// (x -11); the generator to the right (9, -4.5); the lighthouse tower at x 15.7, its lamp at (15.67, -1.5) where
-// LighthouseLampState's beam starts, and its door zone at its foot; the airdrop and helicopter land north of the
-// courtyard. The camera (size 6.5) sees x -6..17, y -8..5.
+// (x -11); a low wall at x 6 north of the path; the generator to the right (9, -4.5); the lighthouse tower at
+// x 15.7, its lamp at (15.67, -1.5) where LighthouseLampState's beam starts, and its door zone at its foot; the
+// airdrop and the helicopter land north of the courtyard. The camera (size 6.5) sees x -6..17, y -8..5.
 public static class GameScene
 {
     static readonly int Obstacle = LayerMask.NameToLayer("Obstacle");
@@ -52,14 +52,20 @@ public static class GameScene
         gameOver.OnDefeat = new UnityEvent();
 
         // ---- the fence and the zombies beyond it ----
-        var fence = BuildFence();
+        BuildFence();
         var zombie = Engine.CreatePrefab("Zombie");
-        Render(zombie, Blank(12, 20, 16, new Color(.45f, .6f, .4f)), 10);
+        Render(zombie, Named(Blank(12, 20, 16, new Color(.45f, .6f, .4f)), "Zombie"), 10);
         zombie.AddComponent<BoxCollider2D>().Set("isTrigger", true).Set("size", new Vector2(.7f, 1.2f));
         var zombieComponent = zombie.AddComponent<Zombie.Zombie>();
         var spawns = new Transform[3];
         for (int i = 0; i < spawns.Length; i++)
             spawns[i] = Obj("Zombie spawn " + (i + 1), new Vector3(-11f, -4f + 2.5f * i)).transform;
+
+        // A low courtyard wall east of the crates: it stops bodies, bullets and melee swings (zombies walk through).
+        var wall = Obj("Courtyard wall", new Vector3(6f, .5f));
+        wall.layer = Obstacle;
+        Render(wall, Named(Blank(4, 48, 16, new Color(.55f, .52f, .48f)), "Courtyard wall"), 3);
+        wall.AddComponent<BoxCollider2D>().size = new Vector2(.25f, 3f);
 
         // ---- the lighthouse: energy, lamp, generator, minigame ----
         var lighthouse = Obj("Lighthouse", Vector3.zero);
@@ -68,7 +74,7 @@ public static class GameScene
         Render(tower, Blank(24, 64, 16, new Color(.85f, .82f, .75f)), 0);
         tower.AddComponent<BoxCollider2D>().size = new Vector2(1.3f, 2.6f);
 
-        // The glow is the scene-sized overlay: its origin is the scene's, so the beam (beamOrigin) starts at the lamp.
+        // The glow sits at the scene art's origin: LighthouseLampState hangs the beam beamOrigin from it, at the lamp.
         var glow = Obj("Lamp glow", Vector3.zero, lighthouse.transform);
         var glowRenderer = Render(glow, Blank(16, 16, 16, new Color(1f, .85f, .5f, .6f)), -80);
         var lampState = glow.AddComponent<LighthouseLampState>();
@@ -175,7 +181,7 @@ public static class GameScene
         feet = player.AddComponent<BoxCollider2D>();
         feet.offset = new Vector2(0f, -.62f);
         feet.size = new Vector2(.55f, .25f);
-        var input = player.AddComponent<PlayerInput>()
+        player.AddComponent<PlayerInput>()
             .Set("m_Actions", Actions()).Set("m_NotificationBehavior", PlayerNotifications.BroadcastMessages);
         health = player.AddComponent<PlayerHealth>();
         var movement = player.AddComponent<PlayerMovement>()
@@ -190,11 +196,10 @@ public static class GameScene
 
         // The body is the facing root: PlayerFacing mirrors it and PlayerAnimator reads its mirroring.
         var visual = Obj("Body", player.transform.position, player.transform);
-        var bodyRenderer = Render(visual, Frame("Player idle 0", new Color(.85f, .7f, .55f)), 10);
-        var idle = new[] { Frame("Player idle 0", new Color(.85f, .7f, .55f)), Frame("Player idle 1", new Color(.85f, .7f, .55f)) };
-        bodyRenderer.sprite = idle[0];
+        var idle = new[] { Frame("Player idle 0"), Frame("Player idle 1") };
         var walk = new Sprite[4];
-        for (int i = 0; i < walk.Length; i++) walk[i] = Frame("Player walk " + i, new Color(.85f, .7f, .55f));
+        for (int i = 0; i < walk.Length; i++) walk[i] = Frame("Player walk " + i);
+        var bodyRenderer = Render(visual, idle[0], 10);
         visual.AddComponent<PlayerAnimator>().Set("bodyRenderer", bodyRenderer).Set("body", body)
             .Set("idleFrames", idle).Set("walkFrames", walk);
         facing.Set("attackSystem", attack).Set("facingRoot", visual.transform);
@@ -306,7 +311,7 @@ public static class GameScene
         return renderer;
     }
 
-    static Sprite Frame(string name, Color color) => Named(Blank(16, 24, 16, color), name);
+    static Sprite Frame(string name) => Named(Blank(16, 24, 16, new Color(.85f, .7f, .55f)), name);
 
     static Sprite Named(Sprite sprite, string name)
     {

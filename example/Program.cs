@@ -59,7 +59,8 @@ public static class Program
                 break;
             case "scroll": InputHost.Scroll(F(0)); break;
             case "click":
-                var button = UIHost.FindButton(arg);
+                VisualElement button = (VisualElement)UIHost.FindButton(arg) ?? UIHost.Documents.SelectMany(d => All(d.rootVisualElement)).OfType<Toggle>()
+                    .LastOrDefault(t => (t.name == arg || t.label == arg) && UIHost.IsShown(t));
                 if (button == null || !UIHost.Click(button)) { Console.WriteLine($"no shown, enabled button '{arg}'"); return; }
                 break;
             case "set":

@@ -14,7 +14,8 @@ namespace UnityEngine.UIElements
 
     public class TextElement : VisualElement
     {
-        public virtual string text { get; set; } = "";
+        string m_Text = "";
+        public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
     }
 
     public class Label : TextElement
