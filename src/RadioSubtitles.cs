@@ -96,7 +96,8 @@ public static class RadioSubtitles
         host = next;
         if (subtitle == null) return;
         subtitle.RemoveFromHierarchy();
-        if (Time.unscaledTime >= lineEndsAt)
+        // A line whose radio went with its scene is over.
+        if (radio == null || Time.unscaledTime >= lineEndsAt)
             subtitle = null;
         else
             host?.Add(subtitle);
