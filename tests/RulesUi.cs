@@ -171,6 +171,11 @@ public class RulesUi
             Assert.Equal("Чужой корабль доставлен на остров.", Text(over));
             MusicSystem.PlaySfx(SoundId.MinigameShipSpawned, true);
             Assert.False(RadioSubtitles.IsIntroducingGovernmentShips);
+
+            // The radio goes with its scene, and so does the line it was playing.
+            Build(() => { });
+            RadioSubtitles.SetMinigameHost(minigame);
+            Assert.Null(Text(minigame));
         }
         finally
         {
