@@ -176,6 +176,8 @@ public static class Program
         Vector3 p => $"({p.x.ToString("0.###", Inv)}, {p.y.ToString("0.###", Inv)}, {p.z.ToString("0.###", Inv)})",
         string s => "\"" + s + "\"",
         IEnumerable e when v is not string => "[" + string.Join(", ", e.Cast<object>().Take(12).Select(Value)) + (e.Cast<object>().Count() > 12 ? ", …" : "") + "]",
+        _ when v.GetType().IsClass && v.GetType().Assembly == typeof(Player).Assembly
+            => "{ " + string.Join(", ", v.GetType().GetFields().Select(f => $"{f.Name} = {Value(f.GetValue(v))}")) + " }",
         _ => v.ToString(),
     };
 }
