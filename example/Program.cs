@@ -35,6 +35,7 @@ public static class Program
             if (now != scene) Console.WriteLine($"scene {scene = now}");
         }
         if (Engine.QuitRequested) Console.WriteLine("quit requested by the game");
+        Engine.Shutdown();
     }
 
     static void Run(string line)

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -27,7 +29,11 @@ public class JobsMenuAndHarbor
             Boot("MainMenu");
             Click("Настройки");
             Assert.Equal(.3f, Volume("Музыка").value);
-            Click("Назад");
+            // The program's end writes a change made without "Назад", as Unity's quit does.
+            Volume("Музыка").value = .6f;
+            Engine.Shutdown();
+            Assert.Contains("\"MusicVolume\":0.6", File.ReadAllText(Environment.GetEnvironmentVariable("UNITY_PLAYERPREFS")));
+            Boot("MainMenu");
             Click("Выйти");
             Assert.True(Engine.QuitRequested);
 

@@ -156,7 +156,7 @@ namespace UnityEngine
         // Destroys everything and clears all state, so a test can start from nothing.
         public static void Reset()
         {
-            foreach (var go in objects.ToArray()) if (!go.destroyed && go.transform.parent is null) DestroyNow(go);
+            DestroyAll();
             objects.Clear();
             behaviours.Clear();
             coroutines.Clear();
@@ -170,6 +170,18 @@ namespace UnityEngine
             Time.Reset();
             Resetting?.Invoke();
             Init();
+        }
+
+        // What Unity does when the player quits: every object is disabled and destroyed, then PlayerPrefs are saved.
+        public static void Shutdown()
+        {
+            DestroyAll();
+            PlayerPrefs.Save();
+        }
+
+        static void DestroyAll()
+        {
+            foreach (var go in objects.ToArray()) if (!go.destroyed && go.transform.parent is null) DestroyNow(go);
         }
 
         static void Init()
