@@ -13,7 +13,8 @@ using static SceneKit;
 // land (x -3..4, y -4..-0.6) with the player in it; the fence at x -4.8 with the zombies' spawn points beyond it
 // (x -11); a low wall at x 6 north of the path; the generator to the right (9, -4.5); the lighthouse tower at
 // x 15.7, its lamp at (15.67, -1.5) where LighthouseLampState's beam starts, and its door zone at its foot; the
-// airdrop and the helicopter land north of the courtyard. The camera (size 6.5) sees x -6..17, y -8..5.
+// airdrop and the helicopter land north of the courtyard. The walkable ground spans x -12.5..17.5, y -5.25..2.25.
+// The camera (size 6.5) sees x -6..17, y -8..5.
 public static class GameScene
 {
     static readonly int Obstacle = LayerMask.NameToLayer("Obstacle");
@@ -44,6 +45,11 @@ public static class GameScene
         var navigation = Obj("Navigation", Vector3.zero);
         navigation.AddComponent<NavMeshSurface>();
         navigation.AddComponent<RuntimeNavMesh2D>();
+        // The ground is walkable and ends at the fence's ends, so the zombies' side joins the courtyard only where
+        // the fence is broken; what blocks bodies is marked not walkable, as the scene's NavMeshModifiers do.
+        var ground = Obj("Ground", new Vector3(2.5f, -1.5f));
+        Render(ground, Named(Blank(60, 15, 2, new Color(.36f, .4f, .3f)), "Ground"), -100);
+        NavArea(ground, 0);
 
         // ---- the player ----
         var player = BuildPlayer(out var feet, out var attack, out var health, out var interaction, out var pickup);
@@ -61,9 +67,10 @@ public static class GameScene
         for (int i = 0; i < spawns.Length; i++)
             spawns[i] = Obj("Zombie spawn " + (i + 1), new Vector3(-11f, -4f + 2.5f * i)).transform;
 
-        // A low courtyard wall east of the crates: it stops bodies, bullets and melee swings (zombies walk through).
+        // A low courtyard wall east of the crates: it stops bodies, bullets and melee swings.
         var wall = Obj("Courtyard wall", new Vector3(6f, .5f));
         wall.layer = Obstacle;
+        NavArea(wall, 1);
         Render(wall, Named(Blank(4, 48, 16, new Color(.55f, .52f, .48f)), "Courtyard wall"), 3);
         wall.AddComponent<BoxCollider2D>().size = new Vector2(.25f, 3f);
 
@@ -71,6 +78,7 @@ public static class GameScene
         var lighthouse = Obj("Lighthouse", Vector3.zero);
         var tower = Obj("Lighthouse tower", new Vector3(15.7f, -3.2f), lighthouse.transform);
         tower.layer = Obstacle;
+        NavArea(tower, 1);
         Render(tower, Blank(24, 64, 16, new Color(.85f, .82f, .75f)), 0);
         tower.AddComponent<BoxCollider2D>().size = new Vector2(1.3f, 2.6f);
 
@@ -104,6 +112,7 @@ public static class GameScene
         generatorOutline.enabled = false;
         var generatorBody = Obj("Generator body", new Vector3(9f, -4.6f), generator.transform);
         generatorBody.layer = Obstacle;
+        NavArea(generatorBody, 1);
         generatorBody.AddComponent<BoxCollider2D>().size = new Vector2(3.2f, .9f);
         generator.AddComponent<BoxCollider2D>().Set("size", new Vector2(4.4f, 2.6f)).Set("isTrigger", true);
         var drum = generator.AddComponent<ChargerDrumAnimation>().Set("source", generatorRenderer);
@@ -255,6 +264,7 @@ public static class GameScene
         var fenceObject = Obj("Fence", new Vector3(-4.8f, -1.5f));
         var intact = Obj("Fence intact", fenceObject.transform.position, fenceObject.transform);
         var broken = Obj("Fence broken", fenceObject.transform.position, fenceObject.transform);
+        NavArea(intact, 1);
         var points = new Transform[3];
         for (int i = 0; i < 3; i++)
         {
@@ -294,6 +304,13 @@ public static class GameScene
             .Set("player", player).Set("playerFacingRoot", facingRoot);
         minigame.onVictory.AddListener(rescue.Begin);
         landed.AddListener(rescue.OnLanded);
+    }
+
+    static void NavArea(GameObject on, int area)
+    {
+        var modifier = on.AddComponent<NavMeshModifier>();
+        modifier.overrideArea = true;
+        modifier.area = area;
     }
 
     static GameObject Crate(string name, Color color)

@@ -136,7 +136,18 @@ public class JobsPlayer
     {
         Boot("GameScene");
         var health = Find<PlayerHealth>();
-        Assert.True(Until(() => health.NormalizedHealth < 1f, 40f));
+        // Behind the courtyard wall: the zombies come through the broken fence and round the wall, never through it.
+        var wall = Named("Courtyard wall").GetComponent<Collider2D>();
+        Hold("w", .3f);
+        WalkFeetTo(new Vector2(12f, -2.1f));
+        WalkFeetTo(new Vector2(8f, .2f));
+        bool throughWall = false;
+        Assert.True(Until(() =>
+        {
+            throughWall |= Zombies().Any(z => wall.OverlapPoint(z.transform.position));
+            return health.NormalizedHealth < 1f;
+        }, 45f));
+        Assert.False(throughWall);
         Frames(1);
         Assert.Equal(health.NormalizedHealth, Ui<VisualElement>("health-fill").style.scale.value.value.x, 3);
         Assert.True(Ui<VisualElement>("health-row").ClassListContains("health-row--visible"));

@@ -152,6 +152,15 @@ public class JobsWorld
 
         WalkFeetTo(new Vector2(14.3f, -4.2f));
         Assert.Equal("Нажмите E, чтобы открыть карту.", Ui<Label>("interaction-detail").text);
+
+        // Low energy: the route leads to walkable ground in the generator's zone, not into its body.
+        var energy = Find<LighthouseEnergy>();
+        energy.DrainEnergy(energy.CurrentEnergy - energy.MaxEnergy * .1f);
+        Seconds(1f);
+        Assert.Equal("Генератор", Ui<Label>("interaction-title").text);
+        var pin = Named("Destination").transform.position;
+        Assert.True(Named("Generator").GetComponent<BoxCollider2D>().OverlapPoint(pin));
+        Assert.False(Named("Generator body").GetComponent<Collider2D>().OverlapPoint(pin));
     }
 
     [Fact]
@@ -208,6 +217,10 @@ public class JobsWorld
         Boot("GameScene");
         var helicopter = Named("Rescue helicopter");
         var player = Named("Player");
+        // Won at the lamp: the way to the helicopter goes round the courtyard wall.
+        Hold("w", .3f);
+        WalkFeetTo(new Vector2(12f, -2.1f));
+        WalkFeetTo(new Vector2(14.3f, -4.2f));
         // The minigame's own ending once its tenth blue ship has reached the island.
         Find<LighthouseMinigame>().FinishGame(true, "");
         Seconds(6.5f);
