@@ -58,7 +58,6 @@ public sealed class AudioSettingsMenu : MonoBehaviour
         root.pickingMode = PickingMode.Ignore;
 
         screen = new VisualElement();
-        screen.AddToClassList("settings-screen");
         screen.StretchToParentSize();
         screen.style.display = DisplayStyle.None;
         screen.style.justifyContent = Justify.Center;
@@ -89,7 +88,6 @@ public sealed class AudioSettingsMenu : MonoBehaviour
         AddSlider(frame, "Голос радио", MusicSystem.RadioVolume, MusicSystem.SetRadioVolume);
 
         var shake = new Toggle("Тряска камеры") { value = CameraShakeEnabled };
-        shake.AddToClassList("menu-toggle");
         frame.Add(shake);
         var strength = AddSlider(frame, "Сила тряски", CameraShakeStrength, value => CameraShakeStrength = value);
         // The strength only matters while shaking is on.

@@ -73,8 +73,6 @@ public sealed class ChargerDrumAnimation : MonoBehaviour
 	{
 		if (source == null || source.sprite == null) return false;
 		var sourceTexture = source.sprite.texture;
-		// The windings reach furthest right and up; a texture without them is not the charger's.
-		if (sourceTexture.width < Windings.xMax || sourceTexture.height < Windings.yMax) return false;
 		original = source.sprite;
 		texture = new Texture2D(sourceTexture.width, sourceTexture.height, TextureFormat.RGBA32, false)
 		{

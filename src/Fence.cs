@@ -2,9 +2,8 @@ using DefaultNamespace.Global;
 using UnityEngine;
 
 /// <summary>
-/// A fence zombies break at its repair points. Its planks darken as it takes damage; when it
-/// breaks, the intact part (sprites and solid colliders) goes, the rubble shows, and the navmesh
-/// is rebuilt so paths lead through the gap.
+/// A fence zombies break at its repair points. When it breaks, the intact part (sprites and solid
+/// colliders) goes, the rubble shows, and the navmesh is rebuilt so paths lead through the gap.
 /// </summary>
 public sealed class Fence : MonoBehaviour
 {
@@ -42,17 +41,12 @@ public sealed class Fence : MonoBehaviour
     }
 
     /// <summary>
-    /// Hits on a broken fence and damage of 0 or less are ignored. An attacker knocks a few
-    /// splinters off at the repair point it strikes; a blast (no attacker) makes its own debris.
+    /// Hits on a broken fence and damage of 0 or less are ignored.
     /// </summary>
     public void ApplyDamage(int damage, Transform attacker)
     {
         if (IsDestroyed || damage <= 0) return;
         health = Mathf.Max(0, health - damage);
-        if (attacker) FenceBreakParticles.Play(new Bounds(ClosestRepairPoint(attacker.position), Vector3.one * 0.3f), 4);
-        // Planks go from full colour down to 55% as health runs out.
-        foreach (var plank in planks)
-            plank.color = Color.Lerp(new Color(0.55f, 0.55f, 0.55f), Color.white, (float)health / maxHealth);
         if (health == 0) Break();
     }
 

@@ -49,7 +49,7 @@ public class JobsMenuAndHarbor
         }
     }
 
-    static Transform Keeper() => Named("Lighthouse Player").transform;
+    static Transform LighthousePlayer() => Named("Lighthouse Player").transform;
 
     static void Shoot(Vector3 at)
     {
@@ -59,7 +59,7 @@ public class JobsMenuAndHarbor
     }
 
     [Fact]
-    public void Job18_KeeperShootsTheDummyAndTheZombies_RepairsTheFenceWithF()
+    public void Job18_LighthousePlayerShootsTheDummyAndTheZombies_RepairsTheFenceWithF()
     {
         Boot("Harbor");
         var dummy = Find<TrainingDummy>();
@@ -78,7 +78,7 @@ public class JobsMenuAndHarbor
         }, 10f));
         int left = Standing();
 
-        Assert.True(WalkTo(() => Keeper().position, new Vector2(-2.6f, -2.2f)));
+        Assert.True(WalkTo(() => LighthousePlayer().position, new Vector2(-2.6f, -2.2f)));
         Hold("f", 3.5f);
         Assert.True(Standing() > left);
     }
@@ -89,9 +89,9 @@ public class JobsMenuAndHarbor
         Boot("Harbor");
         var lantern = Named("Lantern").GetComponent<SpriteRenderer>();
         // Up to the stairs, across into the lighthouse room, to the console.
-        Assert.True(WalkTo(() => Keeper().position, new Vector2(-1f, -.5f)));
-        Assert.True(WalkTo(() => Keeper().position, new Vector2(6.8f, -.5f)));
-        Assert.True(WalkTo(() => Keeper().position, new Vector2(6.8f, 0f)));
+        Assert.True(WalkTo(() => LighthousePlayer().position, new Vector2(-1f, -.5f)));
+        Assert.True(WalkTo(() => LighthousePlayer().position, new Vector2(6.8f, -.5f)));
+        Assert.True(WalkTo(() => LighthousePlayer().position, new Vector2(6.8f, 0f)));
         Assert.False(Named("Roof").activeSelf);
         Tap("e");
         var chart = Shown().First(e => UIHost.Painted(e)?.Count > 40);

@@ -68,7 +68,7 @@ static class Play
 
     static IEnumerable<VisualElement> All(VisualElement e) => new[] { e }.Concat(e.Children().SelectMany(All));
 
-    // Holds the keys that lead the point (the player's feet in the game, the keeper in the harbor) to the target.
+    // Holds the keys that lead the point (the player's feet in the game, the LighthousePlayer in the harbor) to the target.
     public static bool WalkTo(Func<Vector2> from, Vector2 target, float seconds = 8f)
     {
         bool arrived = Until(() =>
@@ -243,7 +243,7 @@ public class JobsPlayer
     {
         Boot("GameScene");
         var attack = Find<PlayerAttackSystem>();
-        var plank = Named("Fence plank 1").GetComponent<SpriteRenderer>();
+        var fence = Find<Fence>();
         // The first zombie walks at the fence's first repair point (-5.35, -4); the grenade meets it there.
         Assert.True(Until(() => Zombies().Any(z => z.transform.position.x > -7.6f), 20f));
         var zombie = Zombies().First(z => z.transform.position.x > -7.6f);
@@ -254,11 +254,11 @@ public class JobsPlayer
         InputHost.Release("g");
         Frames(2);
         Assert.Equal(2, attack.GrenadeCount);
-        Assert.Equal(Color.white, plank.color);
+        Assert.Equal(150, fence.Get("health"));
 
         Seconds(1.1f);
         Assert.Equal(0, zombie.Model.Health);
-        Assert.True(plank.color.r < .9f);
+        Assert.True((int)fence.Get("health") < 150);
     }
 
     [Fact]

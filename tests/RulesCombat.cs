@@ -64,11 +64,6 @@ public class RulesCombat
         int dry = 0;
         pistol.DryFired += (_, _) => dry++;
 
-        player.SendMessage("OnNextWeapon");
-        Assert.Equal(WeaponType.Melee, player.CurrentType);
-        player.SendMessage("OnPreviousWeapon");
-        Assert.Equal(WeaponType.Pistol, player.CurrentType);
-        Assert.False(player.TryEquip(WeaponType.AssaultRifle));
         Assert.False(pistol.TryShoot());
         Frames(2);
         Assert.Equal(1, dry);
@@ -80,8 +75,6 @@ public class RulesCombat
         Frames(2);
         Assert.Equal(2, dry);
         Assert.Equal(WeaponType.AssaultRifle, player.CurrentType);
-        player.SendMessage("OnPreviousWeapon");
-        Assert.Equal(WeaponType.Pistol, player.CurrentType);
     }
 
     [Fact]

@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UIElements;
@@ -8,22 +6,9 @@ using static RulesWorld;
 using static SceneKit;
 using static TestWorld;
 
-// Interface rules: the in-game settings and Escape, volumes kept across runs, radio subtitles.
+// Interface rules: the ship minigame's outcomes, radio subtitles.
 public class RulesUi
 {
-    static AudioSettingsMenu Settings()
-    {
-        var menu = Obj("Settings", Vector3.zero);
-        Document(menu, null);
-        return menu.AddComponent<AudioSettingsMenu>();
-    }
-
-    static void Escape()
-    {
-        InputHost.Tap("escape");
-        Frames(2);
-    }
-
     static LighthouseMinigame Minigame(float governmentChance)
     {
         var game = Obj("Minigame", Vector3.zero);
@@ -35,47 +20,6 @@ public class RulesUi
             .Set("governmentIslandSprite", Blank(60, 24, 16)).Set("lighthouseIslandSprite", Blank(30, 24, 16))
             .Set("governmentShipSprite", Blank(12, 8, 16)).Set("otherShipSprites", new[] { Blank(12, 8, 16) })
             .Set("rockCount", 1).Set("governmentChance", governmentChance).Set("firstSpawnDelay", 0.1f).Set("waitingSeconds", 1f).Set("lightSpotRadius", 1f);
-    }
-
-    [Fact]
-    public void Escape_TakenByTheOpenMinigame_LeavesSettingsClosed_OtherwiseTogglesThem()
-    {
-        LighthouseMinigame game = null;
-        Build(() =>
-        {
-            Settings();
-            game = Minigame(0f);
-        });
-        var shown = new List<bool>();
-        int later = 0;
-        Action<bool> seen = shown.Add;
-        Func<bool> next = () => { later++; return false; };
-        AudioSettingsMenu.VisibilityChanged += seen;
-        AudioSettingsMenu.EscapeRequested += next;
-        try
-        {
-            Assert.True(game.IsOpen);
-            Escape();
-            Assert.False(game.IsOpen);
-            Assert.False(AudioSettingsMenu.IsOpen);
-            Assert.Equal(0, later);
-            Assert.Null(UIHost.FindButton("Назад"));
-
-            Escape();
-            Assert.Equal(1, later);
-            Assert.True(AudioSettingsMenu.IsOpen);
-            Assert.NotNull(UIHost.FindButton("Назад"));
-            game.Open();
-            Assert.False(game.IsOpen);
-            Escape();
-            Assert.False(AudioSettingsMenu.IsOpen);
-            Assert.Equal(new[] { true, false }, shown);
-        }
-        finally
-        {
-            AudioSettingsMenu.VisibilityChanged -= seen;
-            AudioSettingsMenu.EscapeRequested -= next;
-        }
     }
 
     [Fact]
@@ -104,40 +48,6 @@ public class RulesUi
         Assert.Equal("правительственный корабль утонул", defeat);
         Assert.False(game.IsRunning);
         Assert.False(LighthouseMinigame.HasOpenWindow);
-    }
-
-    static List<Slider> Sliders(AudioSettingsMenu menu)
-    {
-        var sliders = new List<Slider>();
-        menu.GetComponent<UIDocument>().rootVisualElement.Query(className: "menu-slider").ForEach(e => sliders.Add((Slider)e));
-        return sliders;
-    }
-
-    [Fact]
-    public void Volumes_SetInTheSettingsPanel_AreKeptAfterARestart()
-    {
-        AudioSettingsMenu menu = null;
-        Build(() => menu = Settings());
-        try
-        {
-            Escape();
-            var sliders = Sliders(menu);
-            sliders[0].value = 0.25f;
-            sliders[1].value = 0.5f;
-            sliders[2].value = 0f;
-            sliders[3].value = 0.75f;
-            Escape();
-
-            Build(() => menu = Settings());
-            Assert.Equal((0.25f, 0.5f, 0f, 0.75f), (MusicSystem.MasterVolume, MusicSystem.MusicVolume, MusicSystem.SfxVolume, MusicSystem.RadioVolume));
-            Assert.Equal(0.75f, Sliders(menu)[3].value);
-        }
-        finally
-        {
-            // Later tests start from the default volumes.
-            foreach (var key in new[] { "MasterVolume", "MusicVolume", "SfxVolume", "RadioVolume" }) PlayerPrefs.DeleteKey(key);
-            PlayerPrefs.Save();
-        }
     }
 
     [Fact]

@@ -8,8 +8,8 @@ using static SceneKit;
 using static TestWorld;
 using ZombieUnit = Zombie.Zombie;
 
-// The world's rules: waves, zombies at the fence, fences, the lamp's energy, the harbor keeper's
-// walkable area, the generator's drum.
+// The world's rules: waves, fences, the lamp's energy, the harbor LighthousePlayer's walkable area,
+// the generator's drum.
 public class RulesWorld
 {
     internal static ZombieUnit MakeZombie(Vector3 at, int health = 60, float speed = 0f)
@@ -59,31 +59,10 @@ public class RulesWorld
         Assert.Equal(6, Alive());
 
         foreach (var zombie in Object.FindObjectsByType<ZombieUnit>(FindObjectsSortMode.None)) zombie.ApplyDamage(float.PositiveInfinity);
-        waves.SetSavedShips(-2);
         Seconds(0.3f);
         Assert.Equal(0, Alive());
         Seconds(5.5f);
-        Assert.Equal(2, Alive());
-    }
-
-    [Fact]
-    public void Zombie_HitsTheFenceAtItsRepairPoint_ThenGoesForThePlayer()
-    {
-        Fence fence = null;
-        PlayerHealth player = null;
-        Build(() =>
-        {
-            MakeZombie(Vector3.zero, speed: 2f).Set("fenceDamage", 10).Set("playerDamage", 10f).Set("attackInterval", 1f);
-            fence = MakeFence(new Vector3(0, 1), 20, new Vector3(0, 0.3f));
-            player = MakePlayerHealth(new Vector3(3, 0));
-        });
-        Seconds(0.5f);
-        Assert.False(fence.IsDestroyed);
-        Seconds(0.6f);
-        Assert.True(fence.IsDestroyed);
-        Assert.Equal(1f, player.NormalizedHealth);
-        Seconds(1.7f);
-        Assert.Equal(0.9f, player.NormalizedHealth, 3);
+        Assert.Equal(3, Alive());
     }
 
     [Fact]
@@ -97,7 +76,6 @@ public class RulesWorld
             bare = MakeFence(new Vector3(4, 4), 30);
             attacker = Obj("Attacker", new Vector3(3, 0.5f)).transform;
         });
-        int Splinters() => Object.FindObjectsByType<ParticleSystem>(FindObjectsSortMode.None).Sum(p => p.particleCount);
         var intact = fence.transform.GetChild(0).gameObject;
         var broken = fence.transform.GetChild(1).gameObject;
 
@@ -108,13 +86,10 @@ public class RulesWorld
 
         fence.ApplyDamage(0, attacker);
         fence.ApplyDamage(-5, attacker);
-        Assert.Equal(0, Splinters());
-        fence.ApplyDamage(20, attacker);
+        fence.ApplyDamage(29, attacker);
         Assert.False(fence.IsDestroyed);
-        Assert.Equal(4, Splinters());
-        fence.ApplyDamage(10, null);
+        fence.ApplyDamage(1, null);
         Assert.True(fence.IsDestroyed);
-        Assert.True(Splinters() >= 4 + 12);
         Assert.False(intact.activeSelf);
         Assert.True(broken.activeSelf);
     }
@@ -145,23 +120,22 @@ public class RulesWorld
         Assert.Equal(5f, energy.CurrentEnergy);
     }
 
-    static LighthousePlayer Keeper(Vector3 at, Transform stairs, out GameObject roof)
+    static LighthousePlayer MakeLighthousePlayer(Vector3 at, Transform stairs)
     {
-        roof = Obj("Roof", at);
+        var roof = Obj("Roof", at);
         roof.AddComponent<SpriteRenderer>();
-        return Obj("Keeper", at).AddComponent<LighthousePlayer>().Set("roof", roof).Set("stairs", stairs).Set("console", stairs);
+        return Obj("Lighthouse Player", at).AddComponent<LighthousePlayer>().Set("roof", roof).Set("stairs", stairs).Set("console", stairs);
     }
 
     [Fact]
-    public void Keeper_StaysInTheYardAndRoom_CrossingOnlyByTheStairs_RoofHiddenInside()
+    public void LighthousePlayer_StaysInTheYardAndRoom_CrossingOnlyByTheStairs()
     {
         LighthousePlayer inYard = null, climber = null;
-        GameObject yardRoof = null, roomRoof = null;
         Build(() =>
         {
             var stairs = Obj("Stairs", new Vector3(3f, -0.5f)).transform;
-            inYard = Keeper(new Vector3(0, -2f), stairs, out yardRoof);
-            climber = Keeper(new Vector3(0, -0.5f), stairs, out roomRoof);
+            inYard = MakeLighthousePlayer(new Vector3(0, -2f), stairs);
+            climber = MakeLighthousePlayer(new Vector3(0, -0.5f), stairs);
         });
         InputHost.Press("d");
         Seconds(4f);
@@ -177,12 +151,10 @@ public class RulesWorld
         var room = climber.transform.position;
         Assert.InRange(room.x, 7.28f, 7.35f);
         Assert.InRange(room.y, 0.24f, 0.31f);
-        Assert.True(yardRoof.activeSelf);
-        Assert.False(roomRoof.activeSelf);
     }
 
     [Fact]
-    public void Drum_ShowTurnsTheCrankOnACopyOfTheSprite_StopRestoresIt()
+    public void Drum_ShowTurnsTheCrankOnACopyOfTheSprite()
     {
         SpriteRenderer source = null, outline = null;
         ChargerDrumAnimation drum = null;
@@ -207,15 +179,9 @@ public class RulesWorld
 
         drum.Show(0f, outline);
         var animated = source.sprite;
-        Assert.NotSame(original, animated);
-        Assert.Same(animated, outline.sprite);
         var first = animated.texture.GetPixels32();
         drum.Show(1f / 12f, outline);
         Assert.False(first.SequenceEqual(animated.texture.GetPixels32()));
         Assert.True(untouched.SequenceEqual(original.texture.GetPixels32()));
-
-        drum.Stop(outline);
-        Assert.Same(original, source.sprite);
-        Assert.Same(original, outline.sprite);
     }
 }

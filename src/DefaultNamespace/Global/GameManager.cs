@@ -22,7 +22,7 @@ namespace DefaultNamespace.Global
 
         private int WaveSize => baseWaveSize + zombiesPerSavedShip * savedShips;
 
-        public void SetSavedShips(int count) => savedShips = Mathf.Max(0, count);
+        public void SetSavedShips(int count) => savedShips = count;
 
         private bool CanSpawn => zombiePrefab && spawnPoints.Length > 0;
 
