@@ -15,7 +15,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Engine.TargetScene, true) { }
-        public GameObject(string name, params Type[] components) : this(name) { foreach (var t in components) AddComponent(t); }
 
         internal GameObject(string name, int scene, bool withTransform)
         {
@@ -28,7 +27,6 @@ namespace UnityEngine
         public Transform transform => tr;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string tag) => this.tag == tag;
         public Scene scene => new Scene(sceneHandle);
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (tr.parent is null || tr.parent.gameObject.activeInHierarchy);
@@ -39,13 +37,6 @@ namespace UnityEngine
             if (active == value) return;
             active = value;
             Engine.Refresh(this);
-        }
-
-        public static GameObject Find(string name)
-        {
-            foreach (var go in Engine.objects)
-                if (!go.destroyed && go.sceneHandle != 0 && go.name == name && go.activeInHierarchy) return go;
-            return null;
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -125,8 +116,6 @@ namespace UnityEngine
                 Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
 
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-
         public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool received = false;
@@ -134,8 +123,6 @@ namespace UnityEngine
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError($"BroadcastMessage {methodName} has no receiver!");
         }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
 
         // Reaches disabled behaviours too, as Unity does, but not inactive objects.
         bool Send(string methodName, object value)

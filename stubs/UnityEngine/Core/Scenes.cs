@@ -1,13 +1,11 @@
 // Stand-in for UnityEngine.SceneManagement (Scene, SceneManager) and UnityEngine.AsyncOperation.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); }
     }
@@ -21,22 +19,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(int handle) => this.handle = handle;
 
         public string name => Engine.scenes.TryGetValue(handle, out var n) ? n : null;
-        public string path => handle > 0 && isLoaded ? $"Assets/Scenes/{name}.unity" : "";
-        public bool isLoaded => Engine.scenes.ContainsKey(handle);
-        public bool IsValid() => isLoaded;
-
-        public GameObject[] GetRootGameObjects()
-        {
-            var roots = new List<GameObject>();
-            foreach (var go in Engine.objects)
-                if (!go.destroyed && go.sceneHandle == handle && go.transform.parent is null) roots.Add(go);
-            return roots.ToArray();
-        }
-
-        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
-        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
-        public override bool Equals(object other) => other is Scene s && s.handle == handle;
-        public override int GetHashCode() => handle;
     }
 
     public static class SceneManager

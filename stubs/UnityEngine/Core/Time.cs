@@ -9,7 +9,6 @@ namespace UnityEngine
 
         public static float time => (float)(inFixedStep ? fixedNow : now);
         public static float deltaTime => inFixedStep ? fixedDeltaTime : delta;
-        public static float fixedTime => (float)fixedNow;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static float unscaledTime => (float)unscaledNow;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Transform: hierarchy, local/world position, rotation and scale (matrices from Matrix4x4.TRS).
+// Stand-in for UnityEngine.Transform: hierarchy, local/world position, rotation and scale (matrices from Matrix4x4.TRS and its inverse).
 using System.Collections;
 using System.Collections.Generic;
 
@@ -35,8 +35,6 @@ namespace UnityEngine
             parent?.children.Add(this);
         }
 
-        public void SetParent(Transform parent) => SetParent(parent, true);
-
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             if (ReferenceEquals(parent, parentTransform)) return;
@@ -65,7 +63,14 @@ namespace UnityEngine
             }
         }
 
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                var m = Matrix4x4.InverseTRS(localPosition, localRotation, localScale);
+                return parentTransform is null ? m : m * parentTransform.worldToLocalMatrix;
+            }
+        }
 
         public Vector3 position
         {
@@ -80,12 +85,10 @@ namespace UnityEngine
         }
 
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentTransform is null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
 
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 position) => localToWorldMatrix.MultiplyPoint3x4(position);
         public Vector3 InverseTransformPoint(Vector3 position) => worldToLocalMatrix.MultiplyPoint3x4(position);

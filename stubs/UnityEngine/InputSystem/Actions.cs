@@ -61,9 +61,6 @@ namespace UnityEngine.InputSystem
             return found;
         }
 
-        public InputAction this[string actionNameOrId] =>
-            FindAction(actionNameOrId) ?? throw new KeyNotFoundException($"No action '{actionNameOrId}' in '{name}'");
-
         public void Enable() => actions.ForEach(action => action.Enable());
         public void Disable() => actions.ForEach(action => action.Disable());
     }
@@ -166,7 +163,6 @@ namespace UnityEngine.InputSystem
         public bool WasPressedThisFrame() => wasPressed;
         public bool WasReleasedThisFrame() => wasReleased;
         public bool IsPressed() => pressed;
-        public TValue ReadValue<TValue>() where TValue : struct => (TValue)value;
     }
 
     public class InputValue

@@ -25,12 +25,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public PlayerNotifications notificationBehavior
-        {
-            get => m_NotificationBehavior;
-            set => m_NotificationBehavior = value;
-        }
-
         private void OnEnable()
         {
             if (m_Actions == null || InputHost.players.Contains(this))

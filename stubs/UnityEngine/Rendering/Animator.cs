@@ -16,6 +16,5 @@ namespace UnityEngine
         }
 
         public void SetBool(int id, bool value) => bools[id] = value;
-        public bool GetBool(string name) => bools.TryGetValue(StringToHash(name), out var value) && value;
     }
 }

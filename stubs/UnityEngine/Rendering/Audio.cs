@@ -10,9 +10,6 @@ namespace UnityEngine
         public int samples { get; private set; }
         public int frequency { get; private set; }
         public float length => (float)samples / frequency;
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new() { name = name, samples = lengthSamples, frequency = frequency };
     }
 
     public sealed class AudioSource : Behaviour

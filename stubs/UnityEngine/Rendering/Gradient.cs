@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Gradient, GradientColorKey and GradientAlphaKey: keys with linear blending.
+// Stand-in for UnityEngine.Gradient, GradientColorKey and GradientAlphaKey: the keys as set, sorted by time.
 namespace UnityEngine
 {
     public struct GradientColorKey
@@ -26,22 +26,6 @@ namespace UnityEngine
             this.alphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
             System.Array.Sort(this.colorKeys, (a, b) => a.time.CompareTo(b.time));
             System.Array.Sort(this.alphaKeys, (a, b) => a.time.CompareTo(b.time));
-        }
-
-        public Color Evaluate(float time)
-        {
-            var color = Blend(colorKeys, k => k.time, time, (a, b, t) => Color.Lerp(a.color, b.color, t));
-            color.a = Blend(alphaKeys, k => k.time, time, (a, b, t) => Mathf.Lerp(a.alpha, b.alpha, t));
-            return color;
-        }
-
-        private static TValue Blend<TKey, TValue>(TKey[] keys, System.Func<TKey, float> at, float time,
-            System.Func<TKey, TKey, float, TValue> lerp)
-        {
-            int next = 0;
-            while (next < keys.Length - 1 && at(keys[next]) < time) next++;
-            var previous = keys[next > 0 ? next - 1 : 0];
-            return lerp(previous, keys[next], Mathf.InverseLerp(at(previous), at(keys[next]), time));
         }
     }
 }

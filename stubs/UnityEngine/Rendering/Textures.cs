@@ -41,7 +41,6 @@ namespace UnityEngine
             }
         }
 
-        public Color GetPixel(int x, int y) => pixels[y * w + x];
         public void SetPixel(int x, int y, Color color) => pixels[y * w + x] = color;
         public Color32[] GetPixels32() => (Color32[])pixels.Clone();
         public void SetPixels32(Color32[] colors) => System.Array.Copy(colors, pixels, pixels.Length);

@@ -1,9 +1,9 @@
-// Stand-in for UI Toolkit's assets and component: UIDocument, PanelSettings, StyleSheet/ThemeStyleSheet read from .uss, VisualTreeAsset read from .uxml.
+// Stand-in for UI Toolkit's assets and component: UIDocument, PanelSettings, StyleSheet read from .uss (ThemeStyleSheet as a type only),
+// VisualTreeAsset read from .uxml (VisualElement, Label, Button and Style elements).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
@@ -67,18 +67,12 @@ namespace UnityEngine.UIElements
     {
         internal readonly List<StyleRule> rules = new();
 
-        static StyleSheet()
-        {
-            Resources.Loaders[".uss"] = LoadFromFile;
-            Resources.Loaders[".tss"] = file => Load<ThemeStyleSheet>(file);
-        }
+        static StyleSheet() => Resources.Loaders[".uss"] = LoadFromFile;
 
         // Host entry: reads a .uss file's rules (selectors of type, .class and #name, descendant; the inline subset of properties).
-        public static StyleSheet LoadFromFile(string path) => Load<StyleSheet>(path);
-
-        internal static T Load<T>(string path) where T : StyleSheet
+        public static StyleSheet LoadFromFile(string path)
         {
-            var sheet = CreateInstance<T>();
+            var sheet = CreateInstance<StyleSheet>();
             sheet.name = Path.GetFileNameWithoutExtension(path);
             var text = Regex.Replace(File.ReadAllText(path), @"/\*.*?\*/|@import[^;]*;", "", RegexOptions.Singleline);
             foreach (Match block in Regex.Matches(text, @"([^{}]+)\{([^}]*)\}"))
@@ -99,10 +93,7 @@ namespace UnityEngine.UIElements
         }
     }
 
-    public class ThemeStyleSheet : StyleSheet
-    {
-        static ThemeStyleSheet() => RuntimeHelpers.RunClassConstructor(typeof(StyleSheet).TypeHandle);
-    }
+    public class ThemeStyleSheet : StyleSheet { }
 
     internal sealed class StyleRule
     {
@@ -127,11 +118,9 @@ namespace UnityEngine.UIElements
     public class VisualTreeAsset : ScriptableObject
     {
         XElement uxml;
-        readonly Dictionary<string, VisualTreeAsset> templates = new();
         readonly Dictionary<string, StyleSheet> sheets = new();
 
-        // Host entry: reads a .uxml file in Unity's format. Template and Style src paths are relative to the file
-        // (project:// and /Assets/ paths fall back to the file name beside it); their assets are read here too.
+        // Host entry: reads a .uxml file in Unity's format. Style src paths are relative to the file; their sheets are read here too.
         public static VisualTreeAsset LoadFromFile(string path)
         {
             var asset = CreateInstance<VisualTreeAsset>();
@@ -141,20 +130,9 @@ namespace UnityEngine.UIElements
             foreach (var x in asset.uxml.Descendants())
             {
                 var src = (string)x.Attribute("src");
-                if (src == null) continue;
-                var file = Resolve(directory, src);
-                if (x.Name.LocalName == "Template") asset.templates[(string)x.Attribute("name")] = LoadFromFile(file);
-                else if (x.Name.LocalName == "Style") asset.sheets[src] = StyleSheet.LoadFromFile(file);
+                if (src != null && x.Name.LocalName == "Style") asset.sheets[src] = StyleSheet.LoadFromFile(Path.Combine(directory, src));
             }
             return asset;
-        }
-
-        static string Resolve(string directory, string src)
-        {
-            src = Uri.UnescapeDataString(src.Split('?', '#')[0]);
-            if (src.StartsWith("project://database/")) src = src.Substring("project://database/".Length);
-            var file = Path.Combine(directory, src.TrimStart('/'));
-            return File.Exists(file) ? file : Path.Combine(directory, Path.GetFileName(src));
         }
 
         public TemplateContainer CloneTree()
@@ -171,7 +149,6 @@ namespace UnityEngine.UIElements
             foreach (var x in xml.Elements())
             {
                 var kind = x.Name.LocalName;
-                if (kind == "Template") continue;
                 if (kind == "Style")
                 {
                     parent.styleSheets.Add(sheets[(string)x.Attribute("src")]);
@@ -181,19 +158,12 @@ namespace UnityEngine.UIElements
                 {
                     "Label" => new Label(),
                     "Button" => new Button(),
-                    "Image" => new Image(),
-                    "ScrollView" => new ScrollView(ScrollViewMode.Vertical),
-                    "Slider" => new Slider((string)x.Attribute("label")),
-                    "Toggle" => new Toggle((string)x.Attribute("label")),
-                    "Instance" or "TemplateContainer" => new TemplateContainer(),
                     _ => new VisualElement()
                 };
                 e.name = (string)x.Attribute("name");
                 foreach (var c in ((string)x.Attribute("class") ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries)) e.AddToClassList(c);
                 if (e is TextElement text && x.Attribute("text") != null) text.text = (string)x.Attribute("text");
                 if ((string)x.Attribute("picking-mode") == "Ignore") e.pickingMode = PickingMode.Ignore;
-                if (x.Attribute("style") != null) e.inline.Parse((string)x.Attribute("style"));
-                if (kind == "Instance") templates[(string)x.Attribute("template")].CloneTree(e);
                 parent.Add(e);
                 Build(x, e);
             }

@@ -50,11 +50,7 @@ namespace UnityEngine.UIElements
         public ScrollerVisibility verticalScrollerVisibility { get; set; }
     }
 
-    public interface INotifyValueChanged<T>
-    {
-        T value { get; set; }
-        void SetValueWithoutNotify(T newValue);
-    }
+    public interface INotifyValueChanged<T> { }
 
     public static class INotifyValueChangedExtensions
     {

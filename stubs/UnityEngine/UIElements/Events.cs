@@ -7,16 +7,14 @@ namespace UnityEngine.UIElements
 
     public abstract class EventBase
     {
-        internal bool stopped;
         public VisualElement target { get; internal set; }
         public VisualElement currentTarget { get; internal set; }
-        public void StopPropagation() => stopped = true;
 
-        // To the target, then (when it bubbles) each parent until stopped; disabled elements are skipped when asked.
+        // To the target, then (when it bubbles) each parent; disabled elements are skipped when asked.
         internal static void Send<T>(T evt, VisualElement target, bool bubbles, bool skipDisabled = false) where T : EventBase
         {
             evt.target = target;
-            for (var e = target; e != null && !evt.stopped; e = bubbles ? e.parent : null)
+            for (var e = target; e != null; e = bubbles ? e.parent : null)
             {
                 if (skipDisabled && !e.enabledInHierarchy) continue;
                 evt.currentTarget = e;

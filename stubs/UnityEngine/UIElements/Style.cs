@@ -1,4 +1,4 @@
-// Stand-in for UI Toolkit's inline style (IStyle), its value types and enums, and the USS/inline-style value parser.
+// Stand-in for UI Toolkit's inline style (IStyle), its value types and enums, and the USS declaration parser.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,7 +34,6 @@ namespace UnityEngine.UIElements
     {
         float degrees;
         public Angle(float value) => degrees = value;
-        public float ToDegrees() => degrees;
         public static implicit operator Angle(float value) => new Angle(value);
     }
 
@@ -68,11 +67,10 @@ namespace UnityEngine.UIElements
         public BackgroundSize(BackgroundSizeType sizeType) => this.sizeType = sizeType;
     }
 
-    // What a background image holds: a texture, render texture or sprite.
+    // What a background image holds: a texture or sprite.
     public struct Background
     {
         public Texture2D texture;
-        public RenderTexture renderTexture;
         public Sprite sprite;
     }
 
@@ -93,9 +91,7 @@ namespace UnityEngine.UIElements
         public float value { get; set; }
         public StyleKeyword keyword { get; set; }
         public StyleFloat(float v) { value = v; keyword = StyleKeyword.Undefined; }
-        public StyleFloat(StyleKeyword k) { value = 0f; keyword = k; }
         public static implicit operator StyleFloat(float v) => new StyleFloat(v);
-        public static implicit operator StyleFloat(StyleKeyword k) => new StyleFloat(k);
         public override string ToString() => keyword == StyleKeyword.Undefined ? value.ToString(CultureInfo.InvariantCulture) : keyword.ToString();
     }
 
@@ -104,10 +100,8 @@ namespace UnityEngine.UIElements
         public Color value { get; set; }
         public StyleKeyword keyword { get; set; }
         public StyleColor(Color v) { value = v; keyword = StyleKeyword.Undefined; }
-        public StyleColor(StyleKeyword k) { value = default; keyword = k; }
         public static implicit operator StyleColor(Color v) => new StyleColor(v);
         public static implicit operator StyleColor(Color32 v) => new StyleColor(v);
-        public static implicit operator StyleColor(StyleKeyword k) => new StyleColor(k);
     }
 
     public struct StyleEnum<T> : IStyleValue where T : struct, IConvertible
@@ -115,9 +109,7 @@ namespace UnityEngine.UIElements
         public T value { get; set; }
         public StyleKeyword keyword { get; set; }
         public StyleEnum(T v) { value = v; keyword = StyleKeyword.Undefined; }
-        public StyleEnum(StyleKeyword k) { value = default; keyword = k; }
         public static implicit operator StyleEnum<T>(T v) => new StyleEnum<T>(v);
-        public static implicit operator StyleEnum<T>(StyleKeyword k) => new StyleEnum<T>(k);
         public static bool operator ==(StyleEnum<T> a, StyleEnum<T> b) => a.keyword == b.keyword && EqualityComparer<T>.Default.Equals(a.value, b.value);
         public static bool operator !=(StyleEnum<T> a, StyleEnum<T> b) => !(a == b);
         public override bool Equals(object obj) => obj is StyleEnum<T> other && this == other;
@@ -131,7 +123,6 @@ namespace UnityEngine.UIElements
         public StyleKeyword keyword { get; set; }
         public StyleBackground(Texture2D v) { value = new Background { texture = v }; keyword = StyleKeyword.Undefined; }
         public StyleBackground(Sprite v) { value = new Background { sprite = v }; keyword = StyleKeyword.Undefined; }
-        public StyleBackground(StyleKeyword k) { value = default; keyword = k; }
     }
 
     public struct StyleBackgroundSize : IStyleValue
@@ -265,7 +256,7 @@ namespace UnityEngine.UIElements
         public StyleList<TimeValue> transitionDelay { get; set; }
         public StyleList<TimeValue> transitionDuration { get; set; }
 
-        // Parses "prop: value; prop: value" (UXML style attribute, USS rule body); unknown properties are skipped.
+        // Parses "prop: value; prop: value" (a USS rule body): the properties the game's .uss sets; others are skipped.
         internal void Parse(string declarations)
         {
             foreach (var declaration in declarations.Split(';'))
@@ -283,25 +274,14 @@ namespace UnityEngine.UIElements
             switch (property)
             {
                 case "display": display = v == "none" ? DisplayStyle.None : DisplayStyle.Flex; break;
-                case "visibility": visibility = v == "hidden" ? Visibility.Hidden : Visibility.Visible; break;
                 case "position": position = v == "absolute" ? Position.Absolute : Position.Relative; break;
                 case "opacity": opacity = Number(v); break;
-                case "flex-grow": flexGrow = Number(v); break;
-                case "flex-shrink": flexShrink = Number(v); break;
                 case "left": left = ParseLength(v); break;
                 case "top": top = ParseLength(v); break;
                 case "right": right = ParseLength(v); break;
                 case "bottom": bottom = ParseLength(v); break;
                 case "width": width = ParseLength(v); break;
                 case "height": height = ParseLength(v); break;
-                case "min-width": minWidth = ParseLength(v); break;
-                case "min-height": minHeight = ParseLength(v); break;
-                case "max-width": maxWidth = ParseLength(v); break;
-                case "max-height": maxHeight = ParseLength(v); break;
-                case "padding-left": paddingLeft = ParseLength(v); break;
-                case "padding-right": paddingRight = ParseLength(v); break;
-                case "padding-top": paddingTop = ParseLength(v); break;
-                case "padding-bottom": paddingBottom = ParseLength(v); break;
                 case "font-size": fontSize = ParseLength(v); break;
                 case "background-color": backgroundColor = ParseColor(v); break;
                 case "color": color = ParseColor(v); break;
@@ -333,13 +313,10 @@ namespace UnityEngine.UIElements
         }
     }
 
-    // Unity's resolvedStyle, plainly: display, visibility and opacity after class rules (visibility inherited), size from layout.
+    // Unity's resolvedStyle, plainly: display and visibility after class rules (visibility inherited).
     public interface IResolvedStyle
     {
         DisplayStyle display { get; }
         Visibility visibility { get; }
-        float opacity { get; }
-        float width { get; }
-        float height { get; }
     }
 }

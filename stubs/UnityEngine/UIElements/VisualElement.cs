@@ -190,9 +190,6 @@ namespace UnityEngine.UIElements
                     return v.keyword == StyleKeyword.Undefined ? v.value : e.parent != null ? e.parent.resolvedStyle.visibility : Visibility.Visible;
                 }
             }
-            public float opacity { get { var o = e.Computed(s => s.opacity); return o.keyword == StyleKeyword.Undefined ? o.value : 1f; } }
-            public float width => e.rect.width;
-            public float height => e.rect.height;
         }
     }
 

@@ -25,7 +25,6 @@ namespace UnityEngine.Events
         private List<UnityAction<T0>> calls = new();
 
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
 
         public void Invoke(T0 arg0)
         {

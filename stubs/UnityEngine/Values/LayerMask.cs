@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.LayerMask, plus the project's layer and tag names (Unity's TagManager settings).
+// Stand-in for UnityEngine.LayerMask, plus the project's layer names (Unity's TagManager settings).
 namespace UnityEngine
 {
     internal static class ProjectSettings
@@ -9,11 +9,6 @@ namespace UnityEngine
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Obstacle", "", "", "", "", "", "", "", "", "",
             "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", ""
         };
-
-        internal static readonly string[] Tags =
-        {
-            "Untagged", "Respawn", "Finish", "EditorOnly", "MainCamera", "Player", "GameController"
-        };
     }
 
     public struct LayerMask
@@ -22,7 +17,6 @@ namespace UnityEngine
 
         public int value { get => m_Mask; set => m_Mask = value; }
 
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
         public static int NameToLayer(string layerName) =>

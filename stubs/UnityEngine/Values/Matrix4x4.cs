@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Matrix4x4: 4x4 transform matrices (TRS, inverse, point/vector transforms).
-using System;
+// Stand-in for UnityEngine.Matrix4x4: 4x4 transform matrices (TRS and its inverse, point/vector transforms).
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine
@@ -42,6 +41,21 @@ namespace UnityEngine
             return r;
         }
 
+        // The inverse of TRS(pos, q, s): S⁻¹·R⁻¹·T⁻¹. A zero scale gives zero, as Unity's inverse of a singular matrix does.
+        internal static Matrix4x4 InverseTRS(Vector3 pos, Quaternion q, Vector3 s)
+        {
+            if (s.x == 0f || s.y == 0f || s.z == 0f) return zero;
+            var r = identity;
+            for (int c = 0; c < 3; c++)
+            {
+                var axis = q * new Vector3(c == 0 ? 1f : 0f, c == 1 ? 1f : 0f, c == 2 ? 1f : 0f) / s[c];
+                r.m[c * 4] = axis.x; r.m[c * 4 + 1] = axis.y; r.m[c * 4 + 2] = axis.z;
+            }
+            var t = r.MultiplyVector(-pos);
+            r.m[3] = t.x; r.m[7] = t.y; r.m[11] = t.z;
+            return r;
+        }
+
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
             var r = new Matrix4x4();
@@ -53,46 +67,6 @@ namespace UnityEngine
                     r.m[i * 4 + j] = sum;
                 }
             return r;
-        }
-
-        // Gauss-Jordan elimination; a singular matrix gives zero, as in Unity.
-        public Matrix4x4 inverse
-        {
-            get
-            {
-                var a = new double[4, 8];
-                for (int i = 0; i < 4; i++)
-                {
-                    for (int j = 0; j < 4; j++) a[i, j] = this[i, j];
-                    a[i, 4 + i] = 1;
-                }
-                for (int c = 0; c < 4; c++)
-                {
-                    int pivot = c;
-                    for (int r = c + 1; r < 4; r++) if (Math.Abs(a[r, c]) > Math.Abs(a[pivot, c])) pivot = r;
-                    if (Math.Abs(a[pivot, c]) < 1e-12) return zero;
-                    for (int j = 0; j < 8; j++) (a[c, j], a[pivot, j]) = (a[pivot, j], a[c, j]);
-                    double d = a[c, c];
-                    for (int j = 0; j < 8; j++) a[c, j] /= d;
-                    for (int r = 0; r < 4; r++)
-                    {
-                        if (r == c || a[r, c] == 0) continue;
-                        double f = a[r, c];
-                        for (int j = 0; j < 8; j++) a[r, j] -= f * a[c, j];
-                    }
-                }
-                var result = new Matrix4x4();
-                for (int i = 0; i < 4; i++)
-                    for (int j = 0; j < 4; j++) result.m[i * 4 + j] = (float)a[i, 4 + j];
-                return result;
-            }
-        }
-
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            var v = MultiplyPoint3x4(p);
-            float w = this[3, 0] * p.x + this[3, 1] * p.y + this[3, 2] * p.z + this[3, 3];
-            return v / w;
         }
 
         public Vector3 MultiplyPoint3x4(Vector3 p) => MultiplyVector(p) + new Vector3(this[0, 3], this[1, 3], this[2, 3]);

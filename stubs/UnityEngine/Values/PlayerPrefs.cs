@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.PlayerPrefs: int/float/string preferences kept in a JSON file
+// Stand-in for UnityEngine.PlayerPrefs: int/float preferences kept in a JSON file
 // ($UNITY_PLAYERPREFS, else the user's local app data folder), read on first use, written by Save.
 using System;
 using System.Collections.Generic;
@@ -13,7 +13,6 @@ namespace UnityEngine
         {
             public Dictionary<string, int> Ints { get; set; } = new();
             public Dictionary<string, float> Floats { get; set; } = new();
-            public Dictionary<string, string> Strings { get; set; } = new();
         }
 
         private static Store store;
@@ -37,19 +36,14 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) => Data.Ints.TryGetValue(key, out var v) ? v : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) => Data.Floats.TryGetValue(key, out var v) ? v : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => Data.Strings.TryGetValue(key, out var v) ? v : defaultValue;
 
         public static void SetInt(string key, int value) { DeleteKey(key); store.Ints[key] = value; }
         public static void SetFloat(string key, float value) { DeleteKey(key); store.Floats[key] = value; }
-        public static void SetString(string key, string value) { DeleteKey(key); store.Strings[key] = value; }
-
-        public static bool HasKey(string key) => Data.Ints.ContainsKey(key) || store.Floats.ContainsKey(key) || store.Strings.ContainsKey(key);
 
         public static void DeleteKey(string key)
         {
             Data.Ints.Remove(key);
             store.Floats.Remove(key);
-            store.Strings.Remove(key);
         }
 
         public static void Save()

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Resources and TextAsset: loads text files found under any Resources folder
-// copied beside the program (src/**/Resources/**); other asset kinds load as null.
+// Stand-in for UnityEngine.Resources: loads the assets that have a registered loader (.uss style sheets) from any
+// Resources folder copied beside the program (src/**/Resources/**); other asset kinds load as null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,23 +7,8 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    public class TextAsset : Object
-    {
-        private readonly byte[] data;
-
-        public TextAsset(string text) : this(System.Text.Encoding.UTF8.GetBytes(text)) { }
-        internal TextAsset(byte[] data) => this.data = data;
-
-        public string text => System.Text.Encoding.UTF8.GetString(data);
-        public byte[] bytes => (byte[])data.Clone();
-        public override string ToString() => text;
-    }
-
     public static class Resources
     {
-        private static readonly HashSet<string> TextExtensions =
-            new(StringComparer.OrdinalIgnoreCase) { ".txt", ".json", ".bytes", ".csv", ".xml", ".html", ".htm", ".yaml", ".fnt", ".md" };
-
         // Other parts may register a loader for a file extension (e.g. ".uss") in their type's static constructor.
         internal static readonly Dictionary<string, Func<string, Object>> Loaders = new(StringComparer.OrdinalIgnoreCase);
 
@@ -37,8 +22,6 @@ namespace UnityEngine
             RuntimeHelpers.RunClassConstructor(typeof(T).TypeHandle);
             return Find(path, typeof(T)) as T;
         }
-
-        public static Object Load(string path) => Find(path, typeof(Object));
 
         private static Object Find(string path, Type type)
         {
@@ -62,10 +45,8 @@ namespace UnityEngine
             {
                 if (!Loaded.TryGetValue(file, out var asset))
                 {
-                    var extension = Path.GetExtension(file);
-                    if (TextExtensions.Contains(extension)) asset = new TextAsset(File.ReadAllBytes(file));
-                    else if (Loaders.TryGetValue(extension, out var loader)) asset = loader(file);
-                    else continue;
+                    if (!Loaders.TryGetValue(Path.GetExtension(file), out var loader)) continue;
+                    asset = loader(file);
                     asset.name = Path.GetFileNameWithoutExtension(file);
                     Loaded[file] = asset;
                 }
