@@ -31,7 +31,6 @@ namespace UnityEngine
         public EmissionModule emission => new(this);
         public ShapeModule shape => new(this);
         public ColorOverLifetimeModule colorOverLifetime => new(this);
-        public int particleCount => Live.TryGetValue(this, out var list) ? list.Count : 0;
 
         // Unity plays a system on activation when playOnAwake is set.
         private void OnEnable()
