@@ -85,6 +85,13 @@ static class Play
         return arrived;
     }
 
+    // From the start in the courtyard up and over the generator's body, towards the lighthouse.
+    public static void WalkAboveTheGenerator()
+    {
+        Hold("w", .3f);
+        WalkFeetTo(new Vector2(12f, -2.1f));
+    }
+
     public static bool WalkFeetTo(Vector2 target, float seconds = 8f)
     {
         var feet = Named("Player").GetComponent<BoxCollider2D>();
@@ -138,8 +145,7 @@ public class JobsPlayer
         var health = Find<PlayerHealth>();
         // Behind the courtyard wall: the zombies come through the broken fence and round the wall, never through it.
         var wall = Named("Courtyard wall").GetComponent<Collider2D>();
-        Hold("w", .3f);
-        WalkFeetTo(new Vector2(12f, -2.1f));
+        WalkAboveTheGenerator();
         WalkFeetTo(new Vector2(8f, .2f));
         bool throughWall = false;
         Assert.True(Until(() =>

@@ -138,8 +138,7 @@ public class JobsWorld
         var objective = Ui<VisualElement>("mission-objective");
         var hint = Ui<VisualElement>("interaction-hint");
         // Clear of the generator's zone, towards the lighthouse.
-        Hold("w", .3f);
-        WalkFeetTo(new Vector2(12f, -2.1f));
+        WalkAboveTheGenerator();
         Assert.Equal(DisplayStyle.None, objective.style.display.value);
         Assert.False(hint.ClassListContains("interaction-hint-visible"));
 
@@ -218,8 +217,7 @@ public class JobsWorld
         var helicopter = Named("Rescue helicopter");
         var player = Named("Player");
         // Won at the lamp: the way to the helicopter goes round the courtyard wall.
-        Hold("w", .3f);
-        WalkFeetTo(new Vector2(12f, -2.1f));
+        WalkAboveTheGenerator();
         WalkFeetTo(new Vector2(14.3f, -4.2f));
         // The minigame's own ending once its tenth blue ship has reached the island.
         Find<LighthouseMinigame>().FinishGame(true, "");

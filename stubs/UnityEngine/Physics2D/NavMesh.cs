@@ -57,9 +57,19 @@ namespace UnityEngine.AI
 
         internal bool IsWalkable(int x, int y) => x >= 0 && y >= 0 && x < width && y < height && walkable[x + y * width];
 
-        internal bool IsWalkable(Vector2 point) => IsWalkable(Mathf.FloorToInt((point.x - origin.x) / Cell), Mathf.FloorToInt((point.y - origin.y) / Cell));
+        Vector2Int CellOf(Vector2 point) => new Vector2Int(Mathf.FloorToInt((point.x - origin.x) / Cell), Mathf.FloorToInt((point.y - origin.y) / Cell));
 
-        int Index(Vector2 point) => Mathf.FloorToInt((point.x - origin.x) / Cell) + Mathf.FloorToInt((point.y - origin.y) / Cell) * width;
+        internal bool IsWalkable(Vector2 point)
+        {
+            var cell = CellOf(point);
+            return IsWalkable(cell.x, cell.y);
+        }
+
+        int Index(Vector2 point)
+        {
+            var cell = CellOf(point);
+            return cell.x + cell.y * width;
+        }
 
         // The point of a cell nearest to point, kept just inside the cell.
         internal Vector2 Closest(int x, int y, Vector2 point)
@@ -74,10 +84,10 @@ namespace UnityEngine.AI
             found = point;
             if (IsWalkable(point)) return true;
             int reach = Mathf.CeilToInt(maxDistance / Cell) + 1;
-            int cx = Mathf.FloorToInt((point.x - origin.x) / Cell), cy = Mathf.FloorToInt((point.y - origin.y) / Cell);
+            var centre = CellOf(point);
             float best = float.PositiveInfinity;
-            for (int y = cy - reach; y <= cy + reach; y++)
-                for (int x = cx - reach; x <= cx + reach; x++)
+            for (int y = centre.y - reach; y <= centre.y + reach; y++)
+                for (int x = centre.x - reach; x <= centre.x + reach; x++)
                 {
                     if (!IsWalkable(x, y)) continue;
                     var near = Closest(x, y, point);
