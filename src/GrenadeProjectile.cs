@@ -83,7 +83,7 @@ sealed class GrenadeProjectile : MonoBehaviour
 
     void Update()
     {
-        // The flash fades before the body check because the body is disabled after the explosion,
+        // The flash fades before the body check because the body is gone after the explosion,
         // and the early return below would freeze the fade.
         if (flash != null)
         {
@@ -95,8 +95,8 @@ sealed class GrenadeProjectile : MonoBehaviour
                 Destroy(flash.gameObject);
         }
 
-        // A disabled body marks a grenade that has already exploded, so only the flash above keeps
-        // updating.
+        // A disabled or removed body marks a grenade that has already exploded, so only the flash
+        // above keeps updating.
         if (body == null || !body.enabled)
             return;
         // If the thrower is gone or disabled before the blast, the grenade is removed without
@@ -207,6 +207,8 @@ sealed class GrenadeProjectile : MonoBehaviour
             return;
         }
 
+        // An object holds one renderer, so the sprite goes before the burst brings its own.
+        DestroyImmediate(body);
         ParticleSystem burst = gameObject.AddComponent<ParticleSystem>();
         // Clears whatever the newly added system emitted before it is configured.
         burst.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);

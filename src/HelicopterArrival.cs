@@ -126,9 +126,10 @@ public sealed class HelicopterArrival : MonoBehaviour
                 yield return null;
                 elapsed += Time.deltaTime;
             }
-            // Leaves the helicopter at its start position and inactive, so a later Play can run
-            // again.
+            // Leaves the helicopter at its start position and size and inactive, so a later Play
+            // can run again.
             helicopter.position = start;
+            helicopter.localScale = size;
             helicopter.gameObject.SetActive(false);
         }
         finally

@@ -129,6 +129,8 @@ internal sealed class RescueCharge : MonoBehaviour
         particleMaterial = new Material(shader);
         // When the flame system finishes it destroys this object, and with it the smoke child,
         // which has no stop action.
+        // An object holds one renderer, so the icon goes before the flame system brings its own.
+        DestroyImmediate(icon);
         var particles = CreateParticles(gameObject, particleMaterial, 180,
             ParticleSystemStopAction.Destroy);
         var smokeObject = new GameObject("Rescue blast smoke");

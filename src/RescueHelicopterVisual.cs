@@ -298,7 +298,8 @@ public sealed class RescuePathMover : MonoBehaviour
             // Requeries every 0.4 s. corner restarts at 1 because corners[0] is the start
             // position.
             repathAt = Time.time + 0.4f;
-            HasPath = TryPath(position, destination, navigation.Surface.agentTypeID, path);
+            HasPath = TryPath(position, destination,
+                navigation != null ? navigation.Surface.agentTypeID : 0, path);
             corners = HasPath ? path.corners : null;
             corner = 1;
         }

@@ -84,6 +84,20 @@ public class JobsMenuAndHarbor
     }
 
     [Fact]
+    public void Job18_TheHelicopterLeavesAtItsOwnSize_SoItsNextArrivalStartsFromIt()
+    {
+        Boot("Harbor");
+        var arrival = Find<HelicopterArrival>();
+        var helicopter = Named("Helicopter").transform;
+        var size = helicopter.localScale;
+        arrival.StartCoroutine(arrival.Play());
+        Seconds(5.5f);
+        LighthousePlayer().position = Named("Landing Point").transform.position;
+        Assert.True(Until(() => !helicopter.gameObject.activeSelf, 8f));
+        Assert.Equal(size, helicopter.localScale);
+    }
+
+    [Fact]
     public void Job19_TheChartOpensAtTheConsole_TheBoatSteeredToTheHarbourLightsTheLantern()
     {
         Boot("Harbor");

@@ -265,6 +265,8 @@ public class JobsPlayer
         Seconds(1.1f);
         Assert.Equal(0, zombie.Model.Health);
         Assert.True((int)fence.Get("health") < 150);
+        // The burst ends by removing the grenade.
+        Assert.True(Until(() => Engine.Objects.All(go => go.name != "Thrown grenade"), 2f));
     }
 
     [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.GameObject: components (RequireComponent, lookup also by interface), activation, layer, tag, scene, messages.
+// Stand-in for UnityEngine.GameObject: components (RequireComponent, one renderer each, lookup also by interface), activation, layer, tag, scene, messages.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -45,7 +45,13 @@ namespace UnityEngine
         {
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (req != null && !req.IsAbstract && GetComponent(req) == null) AddComponent(req);
+                    if (req != null && !req.IsAbstract && GetComponent(req) == null && AddComponent(req) == null) return null;
+            // As in Unity, an object holds one renderer: a second one is refused with an error.
+            if (typeof(Renderer).IsAssignableFrom(type) && GetComponent(typeof(Renderer)) is Component held)
+            {
+                Debug.LogError($"{type.Name} cannot be added to {name}: it already has the renderer {held.GetType().Name}.");
+                return null;
+            }
             var previous = Engine.creatingFor;
             Engine.creatingFor = this;
             Component c;

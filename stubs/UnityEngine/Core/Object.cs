@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Object: names, instance ids, Unity's null semantics, Instantiate, Destroy, Find*.
+// Stand-in for UnityEngine.Object: names, instance ids, Unity's null semantics, Instantiate, Destroy (also immediate), Find*.
 using System;
 using System.Collections.Generic;
 
@@ -34,6 +34,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, true, position, rotation);
 
         public static void Destroy(Object obj, float t = 0f) { if (obj) Engine.ScheduleDestroy(obj, t); }
+        public static void DestroyImmediate(Object obj) { if (obj) Engine.DestroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target)
         {
