@@ -127,10 +127,10 @@ internal sealed class RescueCharge : MonoBehaviour
         var shader = Shader.Find("Sprites/Default");
         if (shader == null) { Destroy(gameObject); return; }
         particleMaterial = new Material(shader);
-        // When the flame system finishes it destroys this object, and with it the smoke child,
-        // which has no stop action.
         // An object holds one renderer, so the icon goes before the flame system brings its own.
         DestroyImmediate(icon);
+        // When the flame system finishes it destroys this object, and with it the smoke child,
+        // which has no stop action.
         var particles = CreateParticles(gameObject, particleMaterial, 180,
             ParticleSystemStopAction.Destroy);
         var smokeObject = new GameObject("Rescue blast smoke");
