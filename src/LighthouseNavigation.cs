@@ -196,7 +196,7 @@ public sealed class LighthouseNavigation : MonoBehaviour
 
             foreach (Vector3 reef in reefs)
             {
-                if (Vector2.Distance(boat, new Vector2(reef.x, reef.y)) < reef.z + 8f)
+                if (Vector2.Distance(boat, new Vector2(reef.x, reef.y)) < reef.z + BoatRadius)
                 {
                     EndCourse(false);
                     break;
@@ -351,7 +351,7 @@ public sealed class LighthouseNavigation : MonoBehaviour
         Painter2D paint = context.painter2D;
         Vector2 size = chart.contentRect.size;
 
-        Vector2 Point(Vector2 hd) => new Vector2(hd.x * size.x / 900f, hd.y * size.y / 450f);
+        Vector2 Point(Vector2 chartPoint) => new Vector2(chartPoint.x * size.x / 900f, chartPoint.y * size.y / 450f);
 
         void Polygon(Color color, Vector2[] points)
         {
@@ -366,7 +366,7 @@ public sealed class LighthouseNavigation : MonoBehaviour
         void Disc(Vector2 center, float radius, Color color)
         {
             // Discs are drawn as 20-sided polygons.
-            var points = new Vector2[GridStep];
+            var points = new Vector2[20];
             for (int i = 0; i < points.Length; i++)
             {
                 float angle = i * Mathf.PI * 2f / points.Length;
@@ -376,10 +376,10 @@ public sealed class LighthouseNavigation : MonoBehaviour
         }
 
         // 42 wave marks at fixed scattered spots; mark 1 sits at (152, 71).
-        for (int pixel = 0; pixel < 42; pixel++)
+        for (int mark = 0; mark < 42; mark++)
         {
-            float x = pixel * 137 % 840 + 15;
-            float y = pixel * 59 % 420 + 12;
+            float x = mark * 137 % 840 + 15;
+            float y = mark * 59 % 420 + 12;
             Polygon(new Color(0.34f, 0.57f, 0.61f, 0.22f), new[] { new Vector2(x, y), new Vector2(x + 28, y), new Vector2(x + 19, y + 2), new Vector2(x, y + 2) });
         }
 

@@ -275,7 +275,7 @@ public sealed class PlayerAmmoHud : MonoBehaviour
             routePin = CreateRouteMark("Destination", routePinSprite);
         }
 
-        var target_zone = target == GuidanceTarget.Generator
+        var targetZone = target == GuidanceTarget.Generator
             ? generatorZone
             : lighthouseZone;
 
@@ -290,7 +290,7 @@ public sealed class PlayerAmmoHud : MonoBehaviour
         {
             lastRouteUpdate = Time.time;
             lastRouteFeet = feet;
-            RebuildGuidancePath(target_zone, feet);
+            RebuildGuidancePath(targetZone, feet);
         }
         routeRoot.SetActive(true);
 

@@ -7,7 +7,7 @@ using UnityEngine.InputSystem;
 
 /// <summary>
 /// Routes player inputs to weapons without knowing concrete firearm rules.
-/// Assault rifle is kept as a future weapon until it can be unlocked in-game.
+/// The assault rifle stays locked until it is unlocked in-game.
 /// </summary>
 public class PlayerAttackSystem : MonoBehaviour
 {
@@ -106,10 +106,10 @@ public class PlayerAttackSystem : MonoBehaviour
             ClearGrenadeAim();
     }
 
-    private bool TryGetGrenadeLanding(Vector2 feet, Vector2 cursor,
+    private bool TryGetGrenadeLanding(Vector2 feet, Vector2 aimPoint,
         out Vector2 landing)
     {
-        var reach = Vector2.ClampMagnitude(cursor - feet, grenadeRange);
+        var reach = Vector2.ClampMagnitude(aimPoint - feet, grenadeRange);
         // The path is probed every 0.25 units, so an 11-unit reach gives 44 intervals. A zero
         // reach still gets one interval.
         var intervalCount = Mathf.Max(1, Mathf.CeilToInt(reach.magnitude / .25f));
@@ -206,9 +206,8 @@ public class PlayerAttackSystem : MonoBehaviour
             var progress = Mathf.Lerp(.10f, .94f, i / (float)(visualSteps - 1));
             marker.transform.position = GrenadeProjectile.ArcPoint(origin, target, progress);
             marker.transform.localScale = Vector3.one * Mathf.Lerp(.72f, 1.12f, progress);
-            var color = new Color(1f, .83f, .57f,
+            marker.color = new Color(1f, .83f, .57f,
                 Mathf.Lerp(.25f, .86f, progress) * distanceProgress);
-            marker.color = color;
         }
         landing.transform.position = target;
         landing.color = new Color(1f, .71f, .38f, .96f);
@@ -246,10 +245,10 @@ public class PlayerAttackSystem : MonoBehaviour
         }
         grenadeShakeCamera = camera;
 
-        var frequency = Time.time * 67f;
+        var phase = Time.time * 67f;
         var amplitude = .44f * AudioSettingsMenu.CameraShakeStrength * grenadeShakeStrength * remaining * remaining;
-        var desiredOffset = new Vector3(Mathf.Sin(frequency),
-            Mathf.Cos(frequency * .8f), 0f) * amplitude;
+        var desiredOffset = new Vector3(Mathf.Sin(phase),
+            Mathf.Cos(phase * .8f), 0f) * amplitude;
         // Only the change in offset is applied, so camera movement made elsewhere this frame is
         // kept and the offset can be undone.
         camera.transform.position += desiredOffset - grenadeShakeOffset;

@@ -292,13 +292,13 @@ public sealed class PlayerProjectiles : MonoBehaviour
         };
         flash.Emit(common, 1);
 
-        // Perpendicular to direction. The negative path for i=0 and positive for i=1 put the two
+        // Perpendicular to direction. The negative offset for i=0 and positive for i=1 put the two
         // small flashes on opposite sides of the barrel.
         Vector2 side = new Vector2(-direction.y, direction.x);
         for (int i = 0; i < 2; i++)
         {
-            float path = Random.Range(0.045f, 0.1f) * (i == 0 ? -1f : 1f);
-            common.position = origin + (Vector3)(direction * Random.Range(0.17f, 0.27f) + side * path);
+            float sideOffset = Random.Range(0.045f, 0.1f) * (i == 0 ? -1f : 1f);
+            common.position = origin + (Vector3)(direction * Random.Range(0.17f, 0.27f) + side * sideOffset);
             common.rotation = -rotation + Random.Range(-15f, 15f);
             common.startLifetime = Random.Range(0.025f, 0.04f);
             float spriteScale = Random.Range(0.07f, 0.11f);

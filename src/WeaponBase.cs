@@ -71,10 +71,10 @@ public abstract class WeaponBase : MonoBehaviour
 
         // localPosition is in parent space, so the cursor is converted into the same space before
         // subtracting.
-        var toTarget = transform.parent != null
+        var localCursor = transform.parent != null
             ? transform.parent.InverseTransformPoint(cursorPosition)
             : cursorPosition;
-        Vector2 direction = toTarget - transform.localPosition;
+        Vector2 direction = localCursor - transform.localPosition;
         // A cursor sitting on the pivot gives a near-zero vector whose atan2 angle is unstable, so
         // the previous aim is kept.
         if (direction.sqrMagnitude < 0.000001f)
