@@ -258,18 +258,18 @@ sealed class GrenadeProjectile : MonoBehaviour
             burst.Emit(new ParticleSystem.EmitParams
             {
                 position = direction *
-                           (ring ? PinLeadTime : Random.Range(.02f, .24f)),
+                           (ring ? .12f : Random.Range(.02f, .24f)),
                 velocity = direction * (ring
                     ? radius / .27f
                     : Random.Range(1.8f, 6.5f)),
                 startLifetime = ring
                     ? .27f
-                    : Random.Range(BounceTime, dash ? .61f : .37f),
+                    : Random.Range(.16f, dash ? .61f : .37f),
                 startSize = ring
                     ? Random.Range(.06f, .11f)
                     : dash
                         ? Random.Range(.044f, .09f)
-                        : Random.Range(BounceTime, .44f),
+                        : Random.Range(.16f, .44f),
                 startColor = ring
                     ? new Color32(255, 210, 128, 180)
                     : dash

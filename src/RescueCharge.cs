@@ -92,19 +92,19 @@ internal sealed class RescueCharge : MonoBehaviour
             // fixed origin.
             if (movingTarget != null)
                 destination = new Vector3(movingTarget.position.x, movingTarget.position.y, origin.z);
-            var vector = destination - origin;
+            var travel = destination - origin;
             // A floor of 0.25 keeps the dip even when the target is level with or above the start.
             float vertical = Mathf.Max(0.25f, origin.y - destination.y);
             float t = elapsed / duration;
             float u = 1f - t;
             // t²(2−t) runs 0 to 1, and the forward bulge t(1−t)² is 0 at both ends. At t = 0.5
-            // that is 62.5% of the way plus 0.115 forward.
-            var position = origin + vector * (t * t * (2f - t)) + forward * (t * u * u);
+            // that is 37.5% of the way plus 0.115 forward.
+            var position = origin + travel * (t * t * (2f - t)) + forward * (t * u * u);
             position.y = Mathf.Lerp(origin.y, destination.y, t * t) - 0.17f * vertical * t * u;
             // Derivatives of the position terms: 4t−3t² for the path and (1−t)(1−3t) for the
             // bulge.
-            var tangent = vector * (4f * t - 3f * t * t) + forward * (u * (1f - 3f * t));
-            tangent.y = 2f * t * vector.y - 0.17f * vertical * (1f - 2f * t);
+            var tangent = travel * (4f * t - 3f * t * t) + forward * (u * (1f - 3f * t));
+            tangent.y = 2f * t * travel.y - 0.17f * vertical * (1f - 2f * t);
             // The heading is offset by 180°, and the turn from the starting angle happens between
             // t = 0.15 and 0.63.
             float angle = Mathf.Atan2(tangent.y, tangent.x) * Mathf.Rad2Deg - 180f;
@@ -140,7 +140,7 @@ internal sealed class RescueCharge : MonoBehaviour
         var smoke = CreateParticles(smokeObject, smokeMaterial, 179,
             ParticleSystemStopAction.None);
         Emit(particles, 31, new Color32(255, 235, 180, 248), 0.8f, 1.55f, 0.14f, 0.34f, 2f, 6f);
-        Emit(particles, 52, new Color32(255, 115, 41, 237), 0.54f, MountX, 0.38f, 0.8f, 4.3f, 10f);
+        Emit(particles, 52, new Color32(255, 115, 41, 237), 0.54f, 1.05f, 0.38f, 0.8f, 4.3f, 10f);
         Emit(smoke, 66, new Color32(139, 110, 89, 164), 0.42f, 0.87f, 0.8f, 1.42f, 2.4f, 5.4f);
         EmitShockwave(particles);
         EmitGroundBlast(particles, smoke);
