@@ -56,22 +56,22 @@ public sealed class HelicopterArrival : MonoBehaviour
             float elapsed = 0f;
             while (elapsed < duration)
             {
-                // sin(time·π) peaks mid-descent, driving a 0.6 hover bump, a 10° tilt and the
-                // strongest shake.
-                float time = Mathf.Clamp01(elapsed / duration);
-                helicopter.position = Vector3.Lerp(start, end, Mathf.SmoothStep(0f, 1f, time));
-                float hover = Mathf.Sin(time * Mathf.PI) * 0.6f;
+                // sin(progress·π) peaks mid-descent, driving a 0.6 hover bump, a 10° tilt and
+                // the strongest shake.
+                float progress = Mathf.Clamp01(elapsed / duration);
+                helicopter.position = Vector3.Lerp(start, end, Mathf.SmoothStep(0f, 1f, progress));
+                float hover = Mathf.Sin(progress * Mathf.PI) * 0.6f;
                 helicopter.position += Vector3.up * hover;
-                helicopter.localScale = size * Mathf.Lerp(1.65f, 1f, time);
+                helicopter.localScale = size * Mathf.Lerp(1.65f, 1f, progress);
                 helicopter.rotation = heading * Quaternion.Euler(
-                    0f, 0f, -10f * Mathf.Sin(time * Mathf.PI));
-                Shake(camera, cameraOrigin, elapsed, cameraShake * Mathf.Sin(time * Mathf.PI));
-                rotor.Rotate(0f, 0f, Mathf.Lerp(1350f, 480f, time) * Time.deltaTime);
+                    0f, 0f, -10f * Mathf.Sin(progress * Mathf.PI));
+                Shake(camera, cameraOrigin, elapsed, cameraShake * Mathf.Sin(progress * Mathf.PI));
+                rotor.Rotate(0f, 0f, Mathf.Lerp(1350f, 480f, progress) * Time.deltaTime);
                 // Yielding before adding the delta makes the first frame use time 0.
                 yield return null;
                 elapsed += Time.deltaTime;
             }
-            // Snaps to the exact landed pose, since the loop exits before time reaches 1.
+            // Snaps to the exact landed pose, since the loop exits before progress reaches 1.
             helicopter.position = end;
             helicopter.localScale = size;
             helicopter.rotation = heading;
@@ -113,15 +113,15 @@ public sealed class HelicopterArrival : MonoBehaviour
             elapsed = 0f;
             while (elapsed < departureDuration)
             {
-                float time = Mathf.Clamp01(elapsed / departureDuration);
-                // time² starts the climb slowly. The 1.2 arc lifts the path above the straight
+                float progress = Mathf.Clamp01(elapsed / departureDuration);
+                // progress² starts the climb slowly. The 1.2 arc lifts the path above the straight
                 // line.
-                helicopter.position = Vector3.Lerp(end, start, time * time)
-                    + Vector3.up * (Mathf.Sin(time * Mathf.PI) * 1.2f);
+                helicopter.position = Vector3.Lerp(end, start, progress * progress)
+                    + Vector3.up * (Mathf.Sin(progress * Mathf.PI) * 1.2f);
                 helicopter.rotation = heading * Quaternion.Euler(
-                    0f, 0f, 15f * Mathf.Sin(time * Mathf.PI));
-                Shake(camera, cameraOrigin, elapsed, cameraShake * (1f - time));
-                helicopter.localScale = size * Mathf.Lerp(1f, 1.65f, time);
+                    0f, 0f, 15f * Mathf.Sin(progress * Mathf.PI));
+                Shake(camera, cameraOrigin, elapsed, cameraShake * (1f - progress));
+                helicopter.localScale = size * Mathf.Lerp(1f, 1.65f, progress);
                 rotor.Rotate(0f, 0f, 1350f * Time.deltaTime);
                 yield return null;
                 elapsed += Time.deltaTime;

@@ -67,7 +67,7 @@ public sealed class LighthouseLampState : MonoBehaviour
 
         // Ranges 0..1 with a period of π seconds.
         var flicker = .5f + .5f * Mathf.Sin(Time.time * 2f);
-        // Example: level .1 gives SmoothStep of .5, times .76..1, so .38..5; level 0 gives 0.
+        // Example: level .1 gives SmoothStep of .5, times .76 to 1, so .38 to .5; level 0 gives 0.
         var intensity = level <= .2f
             ? Mathf.SmoothStep(0, 1, level / .2f) * (.76f + .24f * flicker)
             : blinking ? 1 : .68f + .32f * flicker;
@@ -130,8 +130,8 @@ public sealed class LighthouseLampState : MonoBehaviour
                 // Gives a soft edge 1.5 pixels wide around the centre at 44.
                 var edge = Mathf.Clamp01((halfWidth - Mathf.Abs(column + .5f - 44f)) / 1.5f);
                 // Alpha fades out between depth .25 and .63 and is zero beyond.
-                var eclipse = 1f - Mathf.SmoothStep(0, 1, Mathf.InverseLerp(.25f, .63f, depth));
-                var alpha = eclipse * edge;
+                var depthFade = 1f - Mathf.SmoothStep(0, 1, Mathf.InverseLerp(.25f, .63f, depth));
+                var alpha = depthFade * edge;
                 // Writing at column*88+row puts depth along x, so the narrow tip sits at the left.
                 pixels[column * 88 + row] = new Color32(255, 255, 255, (byte)Mathf.RoundToInt(alpha * 255));
             }
@@ -141,7 +141,7 @@ public sealed class LighthouseLampState : MonoBehaviour
 
         var container = new GameObject("Lighthouse beam");
         container.transform.SetParent(glow.transform, false);
-        container.transform.localPosition = (Vector3)beamOrigin;
+        container.transform.localPosition = beamOrigin;
         container.transform.localRotation = Quaternion.Euler(0, 0, beamAngle);
         beam = container.AddComponent<SpriteRenderer>();
         // A pivot of (0, .5) places the narrow tip at beamOrigin. At 4 pixels per unit the sprite

@@ -121,8 +121,8 @@ public sealed class MainMenu : MonoBehaviour
             var phase = (float)(time % 18.0 / 18.0) * 2f * Mathf.PI;
             // Eases from 0 to π and back, so the offset x sweeps from 1520 to -1520, while y rises
             // to 54 and returns to 0.
-            var beamDistance = Mathf.PI * (.5f - .5f * Mathf.Cos(phase));
-            waterMaterial.SetVector("_BeamOffset", new Vector4(Mathf.Cos(beamDistance) * 1520f, Mathf.Sin(beamDistance) * 54f));
+            var beamAngle = Mathf.PI * (.5f - .5f * Mathf.Cos(phase));
+            waterMaterial.SetVector("_BeamOffset", new Vector4(Mathf.Cos(beamAngle) * 1520f, Mathf.Sin(beamAngle) * 54f));
             waterMaterial.SetFloat("_MenuTime", (float)time);
             // The power of 24 gives sharp peaks of at most .1 near phase π/2 and 3π/2.
             waterMaterial.SetFloat("_SceneGlow", .1f * Mathf.Pow(Mathf.Abs(Mathf.Sin(phase)), 24f));

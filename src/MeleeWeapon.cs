@@ -74,8 +74,7 @@ public sealed class MeleeWeapon : WeaponBase
         Vector2 direction = Hand != null
             ? (Vector2)Hand.DirectionTo(cursorPosition)
             : (Vector2)transform.parent.InverseTransformPoint(cursorPosition);
-        Vector2 aimDirection = direction;
-        if (aimDirection.sqrMagnitude < .000001f) return;
+        if (direction.sqrMagnitude < .000001f) return;
         // Abs on x folds left-facing aim onto the right side, so this is only elevation, clamped
         // to ±aimLimit.
         aimAngle = Mathf.Clamp(Mathf.Atan2(direction.y, Mathf.Abs(direction.x)) * Mathf.Rad2Deg,
@@ -139,9 +138,9 @@ public sealed class MeleeWeapon : WeaponBase
         Transform attacker = owner != null ? owner : transform.root;
         Vector2 origin = attacker.position;
         Transform heldParent = Hand != null ? Hand.transform.parent : transform.parent;
-        // Trigger collider is for cursor targeting.  Melee still uses the
-        // physical rod and fence colliders, including large fences whose
-        // dense trigger field would otherwise catch distant swings.
+        // Triggers are included for the zombies. Other triggers, such as a fence's large
+        // cursor-targeting field that would catch distant swings, are skipped below, so fences
+        // are hit through their solid colliders.
         var filter = new ContactFilter2D { useTriggers = true };
         Physics2D.OverlapCircle(origin, reach, filter, nearby);
         foreach (Collider2D collider in nearby)
@@ -182,18 +181,18 @@ public sealed class MeleeWeapon : WeaponBase
     /// Only solid colliders on blockingLayers can block. Zombies, fences and parts of the player or
     /// the target never do.
     /// </summary>
-    bool IsBlocked(Vector2 origin, Vector2 target, Transform player, Transform zombie)
+    bool IsBlocked(Vector2 origin, Vector2 toTarget, Transform attacker, Transform target)
     {
-        if (target.sqrMagnitude < .000001f) return false;
+        if (toTarget.sqrMagnitude < .000001f) return false;
         var filter = new ContactFilter2D { useTriggers = false };
         filter.SetLayerMask(blockingLayers);
-        Physics2D.Raycast(origin, target.normalized, filter, obstacles, target.magnitude);
+        Physics2D.Raycast(origin, toTarget.normalized, filter, obstacles, toTarget.magnitude);
         foreach (RaycastHit2D hit in obstacles)
         {
             Transform obstacle = hit.collider.transform;
             if (hit.collider.GetComponentInParent<Zombie.Zombie>() != null) continue;
             if (hit.collider.GetComponentInParent<Fence>() != null) continue;
-            if (obstacle.IsChildOf(player) || obstacle.IsChildOf(zombie)) continue;
+            if (obstacle.IsChildOf(attacker) || obstacle.IsChildOf(target)) continue;
             return true;
         }
         return false;

@@ -84,7 +84,7 @@ public sealed class PlayerCrosshair : MonoBehaviour
 
     private Texture2D CreateLighthouseLens()
     {
-        var p = new Color32[32 * 32];
+        var pixels = new Color32[32 * 32];
         // A diamond of Manhattan radius 7 around pixel 15 fits inside the 8..22 loop bounds.
         for (var y = 8; y <= 22; y++)
         for (var x = 8; x <= 22; x++)
@@ -94,13 +94,13 @@ public sealed class PlayerCrosshair : MonoBehaviour
             var distance = Mathf.Abs(dx) + Mathf.Abs(dy);
             if (distance > 7)
                 continue;
-            p[y * 32 + x] = distance <= 2
+            pixels[y * 32 + x] = distance <= 2
                 ? new Color32(255, 248, 207, 255)
                 : distance <= 5
                     ? new Color32(250, 195, 104, 255)
                     : new Color32(30, 31, 28, 255);
         }
-        return CreateCursorTexture(32, p);
+        return CreateCursorTexture(32, pixels);
     }
 
     private Texture2D CreateCrosshair(int gap)

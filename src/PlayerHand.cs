@@ -141,9 +141,9 @@ public sealed class PlayerHand : MonoBehaviour
         if (!reloadHand.enabled)
             return;
 
-        Transform hand = transform.parent, weapon = reloadWeapon.transform;
-        Vector3 well = hand.InverseTransformPoint(weapon.TransformPoint(reloadWellOffset));
-        Vector3 drop = hand.InverseTransformVector(weapon.TransformVector(Vector3.down)).normalized;
+        Transform parent = transform.parent, weapon = reloadWeapon.transform;
+        Vector3 well = parent.InverseTransformPoint(weapon.TransformPoint(reloadWellOffset));
+        Vector3 drop = parent.InverseTransformVector(weapon.TransformVector(Vector3.down)).normalized;
         // flipY mirrors only the drawing, not the transform, so the weapon's local down is
         // reversed to match the visible bottom.
         if (reloadWeapon.flipY) drop = -drop;

@@ -142,9 +142,9 @@ public sealed class RescueHelicopterVisual : MonoBehaviour
             var pixels = new Color32[width * height];
             float angle = frame * Mathf.PI / (RotorPhases * 2f);
             Vector2 firstBlade = RotorAxis(angle, width, height);
-            Vector2 countersweptBlade = RotorAxis(angle + Mathf.PI * 0.5f, width, height);
-            Vector2 forwardDisc = RotorAxis(angle - 0.22f, width, height);
-            Vector2 forwardCountersweptDisc = RotorAxis(angle + Mathf.PI * 0.5f - 0.22f, width, height);
+            Vector2 secondBlade = RotorAxis(angle + Mathf.PI * 0.5f, width, height);
+            Vector2 firstBladeBlur = RotorAxis(angle - 0.22f, width, height);
+            Vector2 secondBladeBlur = RotorAxis(angle + Mathf.PI * 0.5f - 0.22f, width, height);
             for (int y = 0; y < height; y++)
             {
                 for (int x = 0; x < width; x++)
@@ -163,20 +163,20 @@ public sealed class RescueHelicopterVisual : MonoBehaviour
                     // The axis is a unit vector, so this cross product is the distance in pixels
                     // from the blade line.
                     float blade = Mathf.Abs(cell.x * firstBlade.y - cell.y * firstBlade.x);
-                    float perpendicular = Mathf.Abs(cell.x * countersweptBlade.y - cell.y * countersweptBlade.x);
-                    float blurredFirst = Mathf.Abs(cell.x * forwardDisc.y - cell.y * forwardDisc.x);
+                    float perpendicular = Mathf.Abs(cell.x * secondBlade.y - cell.y * secondBlade.x);
+                    float blurredFirst = Mathf.Abs(cell.x * firstBladeBlur.y - cell.y * firstBladeBlur.x);
                     float blurredSecond = Mathf.Abs(
-                        cell.x * forwardCountersweptDisc.y - cell.y * forwardCountersweptDisc.x);
+                        cell.x * secondBladeBlur.y - cell.y * secondBladeBlur.x);
                     float bladeCore = Mathf.Min(blade, perpendicular);
                     float motionBlur = Mathf.Min(blurredFirst, blurredSecond);
                     bool shadedBlade = bladeCore < 0.7f;
                     bool lightBlade = !shadedBlade && motionBlur < 0.85f;
                     // True in the outer band of the disc (squared radius above 0.82) wherever
                     // there is no blade core.
-                    bool hub = radius > 0.82f && !shadedBlade;
+                    bool rim = radius > 0.82f && !shadedBlade;
                     pixels[y * width + x] = shadedBlade
                         ? new Color32(140, 151, 140, 159)
-                        : new Color32(118, 130, 122, lightBlade ? (byte)86 : hub ? (byte)62 : (byte)23);
+                        : new Color32(118, 130, 122, lightBlade ? (byte)86 : rim ? (byte)62 : (byte)23);
                 }
             }
             var texture = new Texture2D(width, height, TextureFormat.RGBA32, false) { filterMode = FilterMode.Point };

@@ -148,8 +148,7 @@ internal sealed class ShipBlast
 
     private void DrawWake(Painter2D painter, float pixel)
     {
-        int frames = frame;
-        if (frames is >= 2 and <= 10)
+        if (frame is >= 2 and <= 10)
         {
             int spread = 6 + frame;
             Color wake = Foam;

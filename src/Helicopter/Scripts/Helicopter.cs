@@ -153,10 +153,10 @@ namespace Helicopter.Scripts
             {
                 // Smootherstep 6t^5-15t^4+10t^3 gives zero speed and acceleration at both ends. At
                 // t=0.5 it is 0.5.
-                var armed = t * t * t * (t * (6 * t - 15) + 10);
+                var eased = t * t * t * (t * (6 * t - 15) + 10);
                 // Peaks mid-leg, so tilt and shake are zero at both ends of the leg.
                 var bend = Mathf.Sin(t * Mathf.PI);
-                transform.SetPositionAndRotation(Vector3.LerpUnclamped(from, to, armed),
+                transform.SetPositionAndRotation(Vector3.LerpUnclamped(from, to, eased),
                     level * Quaternion.Euler(0, 0, tilt * bend));
 
                 // Shake fades from touchdown (counted back from the end) or from liftoff. Example:
