@@ -84,8 +84,8 @@ public sealed class LighthousePistol : MonoBehaviour
             GameObject tracer = Instantiate(tracerPrefab, muzzle, Quaternion.Euler(0, 0, angle));
             // Removes the tracer even if the coroutine stops early.
             Destroy(tracer, 0.35f);
-            // Travel is 95 units per second, clamped: a full 14-unit shot gives 0.147, held to
-            // 0.11 seconds.
+            // Travel is 95 units per second, clamped: a miss runs 13.24 units from the muzzle,
+            // which gives 0.139, held to 0.11 seconds.
             float duration = Mathf.Clamp(Vector2.Distance(muzzle, end) / 95f, 0.035f, 0.11f);
             for (float time = 0; time < duration && tracer; time += Time.deltaTime)
             {
