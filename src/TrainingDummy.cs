@@ -16,7 +16,8 @@ public sealed class TrainingDummy : MonoBehaviour
     }
     private void Update()
     {
-        // Refills 1.4 s after the last hit at zero, 1.25 s after its flash ends. A hit in that window restarts the wait.
+        // Refills 1.4 s after the last hit at zero, 1.25 s after its flash ends. A hit in that
+        // window restarts the wait.
         if (Health == 0 && Time.time >= flashUntil + 1.25f)
             Health = MaxHealth;
         // Flashes white, otherwise shades from dark to orange by health, for example 50/100 sits
